@@ -2,7 +2,6 @@
 
 using RALRAREX.Application.Model.Primitives;
 using RALRAREX.Application.Model.Views;
-using RALRAREX.Primitives;
 
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,6 @@
+namespace RALRAREX.Application.Model.Modifications
+{
+    public class SichtbereichSelectionChanged : ModificationBase
+    {
+    }
+}
