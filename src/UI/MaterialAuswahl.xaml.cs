@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DampBase.Data.Formular;
 using Microsoft.Win32;
 
 namespace RALRAREX.Application.UI

@@ -1,6 +1,5 @@
 using RALRAREX.Application.Calculations.Verteilung;
 using RALRAREX.Application.Model.Primitives;
-using RALRAREX.Application.Model.Sources;
 using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.UI.ViewModel;
 using System;

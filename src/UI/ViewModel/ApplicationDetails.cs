@@ -3,23 +3,15 @@ using System.Collections.Generic;
 
 using RALRAREX.Application.Model.Project;
 using RALRAREX.Application.Model.Modifications;
-using RALRAREX.Application.UI.Dialogs.ViewModels;
 using RALRAREX.Application.Utils;
-using PropertyTools.DataAnnotations;
 using System.ComponentModel;
-using RALRAREX.Application.Database.Data;
 using System.Windows.Controls;
 using RALRAREX.Application.UI.Abschirmung;
-using RALRAREX.Application.Database.Contract;
-using static RALRAREX.Application.Configuration.Constants.Content;
 using System.Linq;
-using RALRAREX.Application.UI.ProjectUI;
 using RALRAREX.Application.UI.Window3D;
 using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.Model.Primitives;
-using RALRAREX.Application.Model.Utils;
 using RALRAREX.Application.Configuration;
-using RALRAREX.Application.Model.ModifcationImpl;
 
 namespace RALRAREX.Application.UI.ViewModel
 {
@@ -289,6 +281,7 @@ namespace RALRAREX.Application.UI.ViewModel
         public ViewModelCalculations(Project project)
         {
             mProject = project;
+            mPunktBerechnungen = new Project.PunktBerechnungen(mProject);
             mProject.ModificationFinished += OnProjectModificationFinished;
         }
 

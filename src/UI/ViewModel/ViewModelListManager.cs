@@ -5,10 +5,7 @@ using System.Linq;
 using System.Windows.Controls;
 
 using RALRAREX.Application.Model;
-using RALRAREX.Application.Model.Level;
 using RALRAREX.Application.Model.Modifications;
-using RALRAREX.Application.Model.ModifcationImpl;
-using RALRAREX.Application.Model.Utils;
 using RALRAREX.Application.Utils;
 
 namespace RALRAREX.Application.UI.ViewModel

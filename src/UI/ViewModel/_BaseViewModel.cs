@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using RALRAREX.Application.License;
-using RALRAREX.Common.BaseTypes.ViewModel;
 
 namespace RALRAREX.Application.UI.ViewModel
 {
