@@ -11,6 +11,6 @@ namespace RALRAREX.Application.Model.Basics
 
         double RPSFDichte { get; }
 
-        IRPSFResolver GetNuklidRPSFs(string nuklidName, double? dichte);
+        IRPSFResolver GetNuklidRPSFs(string nuklidName, double? dichte = null);
     }
 }

@@ -17,6 +17,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Material = RALRAREX.Application.Model.Basics.Material;
+using Nuklid = RALRAREX.Application.Model.Basics.Nuklid;
 
 namespace RALRAREX.Application.Model.Project{
     /// <summary>

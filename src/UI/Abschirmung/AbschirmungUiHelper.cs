@@ -64,7 +64,7 @@ namespace RALRAREX.Application.UI.Abschirmung
         /// <summary>
         /// Returns the transmission factor; 1 means no attenuation when there is no shield.
         /// </summary>
-        public static double GetAbschirmungFn(IAbschirmung abschirmung, Nuklid nuklid)
+        public static double GetAbschirmungFn(this IAbschirmung abschirmung, Nuklid nuklid)
         {
             double fn = 1;
             if (abschirmung != null)
