@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 using log4net;
 
 namespace RALRAREX.Application
@@ -10,6 +12,12 @@ namespace RALRAREX.Application
     public static class App
     {
         public static readonly ILog LOG = LogManager.GetLogger(typeof(App));
+
+        public static readonly string BIN_DIR = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string SYSDATA_DIR = Path.Combine(Path.GetDirectoryName(BIN_DIR.TrimEnd('\\', '/')), "sysdata");
+        public static readonly string USER_DIR = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RALRAREX4D");
+        public static readonly CultureInfo CULTURE = CultureInfo.InvariantCulture;
+        internal static readonly License.Rights RIGHTS = new License.Rights("Aktuell");
 
         [STAThread]
         public static void Main()
