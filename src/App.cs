@@ -18,6 +18,12 @@ namespace RALRAREX.Application
         public static readonly string USER_DIR = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RALRAREX4D");
         public static readonly CultureInfo CULTURE = CultureInfo.InvariantCulture;
         internal static readonly License.Rights RIGHTS = new License.Rights("Aktuell");
+        public static System.Windows.Window MAIN_WINDOW;
+        public static bool STARTUP_SUCCESSFUL;
+        public static Configuration.ConfigurationFile<Configuration.User> USER_CONFIG;
+        public static Configuration.ConfigurationFile<Configuration.Application> APPLICATION_CONFIG;
+        public static Configuration.ConfigurationFile<Configuration.Application> DEFAULT_APPLICATION_CONFIG;
+        public static UI.IRecentProjectManager RECENT_PROJECT_MANAGER;
 
         [STAThread]
         public static void Main()
