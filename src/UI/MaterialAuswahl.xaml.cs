@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DampBase.Data.Formular;
 using Microsoft.Win32;
 
 namespace RALRAREX.Application.UI
@@ -41,6 +40,8 @@ namespace RALRAREX.Application.UI
 			if (dialog.ShowDialog() == true)
 			{
 				materialFile = dialog.MaterialFile;
+				if (App.USER_CONFIG != null)
+					App.USER_CONFIG.Content.RecentMaterialFile = materialFile;
 				return true;
 			}
 			else

@@ -21,12 +21,13 @@ namespace RALRAREX.Application.UI
         #region Konstruktoren
 
         /// <summary>
-        /// The name is fixed at construction and identifies the window when its layout is saved.
-        /// CaptureLayout, however, keys the layout by Title.
+        /// The name is fixed at construction and identifies the window when its layout is saved;
+        /// it is also the window's title, shown in its header.
         /// </summary>
         protected WindowBase(string name)
         {
             WindowName = name;
+            Title = name;
 
             Loaded += (sender, e) =>
             {

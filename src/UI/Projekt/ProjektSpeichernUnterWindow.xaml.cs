@@ -1,0 +1,28 @@
+using System.Windows;
+
+namespace RALRAREX.Application.UI.Projekt
+{
+	/// <summary>
+	/// Dialog für Name, Ordner und Format beim Speichern unter.
+	/// </summary>
+	public partial class ProjektSpeichernUnterWindow : Window
+	{
+		public ProjektSpeichernUnterWindow()
+		{
+			InitializeComponent();
+		}
+
+		private void SelectFolderClick(object sender, RoutedEventArgs e)
+		{
+			ctrlFolder.Text = ProjectFolderBrowser.Open(ctrlFolder.Text, createIfNotExists: true) ?? ctrlFolder.Text;
+		}
+
+		private void OkClick(object sender, RoutedEventArgs e)
+		{
+			if (string.IsNullOrWhiteSpace(ctrlName.Text) || string.IsNullOrWhiteSpace(ctrlFolder.Text))
+				return;
+
+			DialogResult = true;
+		}
+	}
+}
