@@ -37,10 +37,23 @@ namespace RALRAREX.Application.UI
         private DateTime? projectLoadedAt = null;
         private bool licenseWindowOpen = false;
 
+        private readonly object[] mDetailsWindowManagers;
+
         public MainMenu()
         {
             InitializeComponent();
             ctrlTextVersion.Text = ProgramVersionHelper.SHORT_VERSION;
+
+            mDetailsWindowManagers = new object[]
+            {
+                new DetailsWindowManager<Window3D.Window3D>(ctrlButton3dAnsicht, this),
+                new DetailsWindowManager<Quellen.QuellenListeWindow>(ctrlButtonQuellenliste, this),
+                new DetailsWindowManager<Aufpunkte.AufpunktListeWindow>(ctrlButtonAufpunktliste, this),
+                new DetailsWindowManager<Aufpunkte.AufpunktPosQuellenPosWindow>(ctrlButtonAPktQPktliste, this),
+                new DetailsWindowManager<Bauteile.BauteilListeWindow>(ctrlButtonBauteilliste, this),
+                new DetailsWindowManager<Positionen.PositionenListeWindow>(ctrlButtonPositionsliste, this),
+                new DetailsWindowManager<Basisdaten.RpsfWindow>(ctrlButtonRpsfBasisdaten, this)
+            };
 
             Loaded += MainMenu_Loaded;
             this.Closing += MainMenu_Closing;
@@ -116,6 +129,10 @@ namespace RALRAREX.Application.UI
             if (!string.IsNullOrEmpty(App.USER_CONFIG.Content.ProjectFolder))
             {
                 this.TryLoadProject(App.USER_CONFIG.Content.ProjectFolder);
+            }
+            if (App.CURRENT_PROJECT == null)
+            {
+                this.NewProject("Neues Projekt", null);
             }
         }
 
@@ -207,9 +224,20 @@ namespace RALRAREX.Application.UI
                 Directory.CreateDirectory(folder);
             }
 
-            App.CURRENT_PROJECT = new Model.Project.Project(name, folder, overwriteExisting: false, materialManager: App.MATERIAL_MANAGER);
-            App.CURRENT_PROJECT.Save();
-            App.RECENT_PROJECT_MANAGER.Add(folder);
+            try
+            {
+                App.CURRENT_PROJECT = new Model.Project.Project(name, folder, legacyFormat: false, materialManager: App.MATERIAL_MANAGER);
+            }
+            catch (OperationCanceledException)
+            {
+                // the material selection was cancelled: the previous project stays
+                return;
+            }
+            if (!string.IsNullOrEmpty(folder))
+            {
+                App.CURRENT_PROJECT.Save();
+                App.RECENT_PROJECT_MANAGER.Add(folder);
+            }
             this.InitializeProject();
         }
 
