@@ -24,6 +24,7 @@ namespace RALRAREX.Application
         public static Configuration.ConfigurationFile<Configuration.Application> APPLICATION_CONFIG;
         public static Configuration.ConfigurationFile<Configuration.Application> DEFAULT_APPLICATION_CONFIG;
         public static UI.IRecentProjectManager RECENT_PROJECT_MANAGER;
+        public static Model.Settings.ProgramSettings SETTINGS;
 
         [STAThread]
         public static void Main()
