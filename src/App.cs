@@ -31,6 +31,38 @@ namespace RALRAREX.Application
         [STAThread]
         public static void Main()
         {
+            // the license store writes here too
+            Directory.CreateDirectory(USER_DIR);
+            Logging.Configurator.Configure(USER_DIR);
+            LOG.InfoFormat("Start: {0}", Utils.ProgramVersionHelper.VERSION);
+
+            var app = new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnMainWindowClose };
+            app.DispatcherUnhandledException += (sender, e) =>
+            {
+                LOG.Error("Unhandled exception.", e.Exception);
+                UI.InfoBox.Show("Fehler", "Unerwarteter Fehler", e.Exception.Message, e.Exception.ToString(), null, unhandledException: true);
+                e.Handled = true;
+            };
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) => LOG.Error("Unhandled exception.", e.ExceptionObject as Exception);
+
+            try
+            {
+                USER_CONFIG = new Configuration.ConfigurationFile<Configuration.User>("Benutzer", Path.Combine(USER_DIR, Configuration.User.FILE_NAME), loadFromFile: true);
+                APPLICATION_CONFIG = new Configuration.ConfigurationFile<Configuration.Application>("Anwendungs", Path.Combine(SYSDATA_DIR, Configuration.Application.FILE_NAME), Path.Combine(SYSDATA_DIR, Configuration.Application.DEFAULTS_FILE_NAME), loadFromFile: true);
+                DEFAULT_APPLICATION_CONFIG = new Configuration.ConfigurationFile<Configuration.Application>("Standard", Path.Combine(SYSDATA_DIR, Configuration.Application.DEFAULTS_FILE_NAME), loadFromFile: true);
+                SETTINGS = new Model.Settings.ProgramSettings(USER_CONFIG.Content, APPLICATION_CONFIG.Content);
+                MATERIAL_MANAGER = new Model.Basics.MaterialManager(SYSDATA_DIR);
+                NUKLID_MANAGER = new Model.Basics.NuklidManager(SYSDATA_DIR);
+                RECENT_PROJECT_MANAGER = new UI.RecentProjectManager(USER_CONFIG.Content.RecentProjects);
+            }
+            catch (Exception ex)
+            {
+                LOG.Error("Startup failed.", ex);
+                UI.InfoBox.Show("Fehler", "Programmstart fehlgeschlagen", ex.Message, ex.ToString(), null, unhandledException: true);
+                return;
+            }
+
+            app.Run();
         }
     }
 }
