@@ -1,4 +1,5 @@
 using RALRAREX.Application.Model.Primitives;
+using RALRAREX.Application.Model.Primitives;
 using RALRAREX.Application.Model.Views;
 using Mogre;
 using System.Collections.Generic;

@@ -13,9 +13,9 @@ namespace RALRAREX.Application.UI.Window3D
         object UserObject { get; set; }
 
         /// <summary>
-        /// factor scales how the colour is applied.
+        /// opacity scales how the colour is applied.
         /// </summary>
-        void SetColor(Color color, double factor);
+        void SetColor(Color color, double opacity);
         void Remove();
     }
 }

@@ -282,7 +282,7 @@ namespace RALRAREX.Application.UI.Window3D
         /// Attaches the node under the application root and wraps it. The returned object owns
         /// removal and visibility of that node.
         /// </summary>
-        public IRenderObject Add(SceneNode node, Action<Color, double> colorSetter)
+        public IRenderObject Add(SceneNode node, Action<Color, double> colorSetter = null)
         {
             if (mDisposed)
             {

@@ -123,7 +123,7 @@ namespace RALRAREX.Application.UI.Window3D
             }
         }
 
-        public static TexturePtr ImageToTexture(Image image)
+        public static TexturePtr ImageToTexture(this Image image)
         {
             // A fresh GUID gives each texture a unique resource name, so repeated calls do not
             // collide in the texture manager.
@@ -132,6 +132,26 @@ namespace RALRAREX.Application.UI.Window3D
             texture.TextureType = TextureType.TEX_TYPE_2D;
             texture.LoadImage(image);
             return texture;
+        }
+
+        /// <summary>
+        /// One pixel per value of a row-major distribution with width values per row, coloured by
+        /// the mapper.
+        /// </summary>
+        public static Image ArrayToImage(this float[] daten, int width, IColorMapper mapper)
+        {
+            int height = daten.Length / width;
+            var pixels = new byte[width * height * 4];
+            for (int i = 0; i < width * height; i++)
+            {
+                var farbe = mapper.ToColor(daten[i]);
+                pixels[4 * i] = (byte)(farbe.r * 255 + 0.5f);
+                pixels[4 * i + 1] = (byte)(farbe.g * 255 + 0.5f);
+                pixels[4 * i + 2] = (byte)(farbe.b * 255 + 0.5f);
+                pixels[4 * i + 3] = (byte)(farbe.a * 255 + 0.5f);
+            }
+
+            return new Image().LoadDynamicImage(pixels, (uint)width, (uint)height, PixelFormat.PF_BYTE_RGBA);
         }
     }
 }
