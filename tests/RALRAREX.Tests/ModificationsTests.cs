@@ -63,6 +63,18 @@ namespace RALRAREX.Tests
         }
 
         [Fact]
+        public void RenamesAreNotCalculationRelevantButBuildingPartChangesAre()
+        {
+            var collector = new ModificationCollector(null);
+            collector.Add(new BauteilChanged(null) { NameChanged = true });
+            collector.Modify<QuelleChanged>(DispatchProxy.Create<IQuelle, Element>()).NameChanged = true;
+            Assert.False(collector.GetSequence().CalculationRelevantChanges);
+
+            collector.Add(new BauteilChanged(null) { DickeOrDichteChanged = true });
+            Assert.True(collector.GetSequence().CalculationRelevantChanges);
+        }
+
+        [Fact]
         public void DistributionChangesAreNotCalculationRelevant()
         {
             var collector = new ModificationCollector(null);
