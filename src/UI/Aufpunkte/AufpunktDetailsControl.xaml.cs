@@ -35,7 +35,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
             : base("Aufpunkt-Details")
         {
             InitializeComponent();
-            this.editable = new Editable(controls: null, rightsCheckFunc: r => r.EditAufpunkte);
+            this.editable = new Editable(null, r => r.EditAufpunkte);
             this.mList = new ViewModelListManager<IAufpunktPosition, AufpunktPositionViewModel>(CreatePositionViewModel, this.ctrlPositionenListe);
 
             UpdateView(recalculate: true);

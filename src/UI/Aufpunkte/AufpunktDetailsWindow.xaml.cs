@@ -9,13 +9,10 @@ using RALRAREX.Application.UI.UIElemente;
 using RALRAREX.Application.Utils;
 using RALRAREX.Application.Configuration;
 using RALRAREX.Application.Model.Modifications;
-using RALRAREX.Application.Mathematics;
-using RALRAREX.Application.Primitives;
 
 namespace RALRAREX.Application.UI.Aufpunkte 
 {
   using RALRAREX.Application.Model.Primitives;
-  using Messdatenbanken;
 
   /// <summary>
   /// Interaction logic for AufpunktDetailsWindow.xaml

@@ -1,11 +1,7 @@
 using System.Windows.Controls;
-using RALRAREX.Application.Dokumentation;
-using RALRAREX.Application.Messgeräte;
 using RALRAREX.Application.UI.UIElemente;
 using RALRAREX.Application.UI.ViewModel;
 using RALRAREX.Application.Model.Project;
-using RALRAREX.Application.Licensing;
-using RALRAREX.Application.Model.Messgeräte;
 using RALRAREX.Application.Model.Primitives;
 using RALRAREX.Application.Model.Views;
 using System;

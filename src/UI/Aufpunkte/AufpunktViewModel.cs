@@ -163,7 +163,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
                 vorgabenErreicht = false;
             }
 
-            if (Typ == AufpunktTyp.Strahlenschutzbereich_Kategorie_B && DL_mSvPerAnno2000h.Value > App.SETTINGS.Berechnung.Personal_mSvPerAnno)
+            if (Typ == AufpunktTyp.Personal && DL_mSvPerAnno2000h.Value > App.SETTINGS.Berechnung.Personal_mSvPerAnno)
             {
                 vorgabenErreicht = false;
             }

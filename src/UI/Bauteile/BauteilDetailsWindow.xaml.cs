@@ -73,8 +73,8 @@ public partial class BauteilDetailsWindow : WindowBase
     {
         var result = new BauteilViewModel(bauteil, this.mEditable);
 
-        // updatableTrace is false because the view model is new and has no earlier state to trace.
-        result.UpdateTestNuklid(this.GetTestNuklid(), updatableTrace: false);
+        // No notification, because the view model is new and nothing is bound to it yet.
+        result.UpdateTestNuklid(this.GetTestNuklid(), false);
         return result;
     }
 
@@ -97,7 +97,7 @@ public partial class BauteilDetailsWindow : WindowBase
     {
         foreach (BauteilViewModel vm in this.ctrlUnterbauteileListe.Items)
         {
-            vm.UpdateTestNuklid(testNuklid, updatableTrace: true);
+            vm.UpdateTestNuklid(testNuklid, true);
         }
     }
 
@@ -122,9 +122,8 @@ public partial class BauteilDetailsWindow : WindowBase
             this.ctrlGridDetails.Visibility = Visibility.Collapsed;
             this.ctrlMessage.Text = "Keins oder mehrere Bauteile ausgewählt.";
 
-            // keepTrace keeps the list's tracking state, so selecting a single part again resumes
-            // from it.
-            this.mListManager.Clear(keepTrace: true);
+            // Clearing the list also clears the project's sub-part selection.
+            this.mListManager.Clear(true);
             return;
         }
 
@@ -146,7 +145,7 @@ public partial class BauteilDetailsWindow : WindowBase
         this.ctrlMessageFrame.Visibility = Visibility.Collapsed;
         this.ctrlGridDetails.Visibility = Visibility.Visible;
 
-        this.DataContext = new BauteilViewModel(this.mCurrent, this.mEditable, shownIndex: currentBauteilIndex + 1);
+        this.DataContext = new BauteilViewModel(this.mCurrent, this.mEditable, currentBauteilIndex + 1);
 
         this.mListManager.Reset(this.mCurrent.Unterbauteile);
         this.mListManager.SyncSelection();
@@ -214,7 +213,7 @@ public partial class BauteilDetailsWindow : WindowBase
                 material: source.Material,
                 position: source.Position,
                 ausdehnung: source.Ausdehnung,
-                dicke: source.Dicke,
+                dickeM: source.Dicke,
                 dichte: source.Dichte,
                 insertIndex: int.MaxValue
             );
@@ -222,7 +221,7 @@ public partial class BauteilDetailsWindow : WindowBase
 
         // All modifications of one action are committed together, so views are refreshed only
         // once.
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     private void ctrlContextMenuDelete_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -236,7 +235,7 @@ public partial class BauteilDetailsWindow : WindowBase
             Project.Modify.Bauteile.RemoveUnterbauteil(target, ub);
         }
 
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     private void ctrlContextMenuInsert_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -260,11 +259,11 @@ public partial class BauteilDetailsWindow : WindowBase
             material: App.MATERIAL_MANAGER.Materials[0],
             position: target.Position,
             ausdehnung: target.Ausdehnung,
-            dicke: null, dichte: null,  // verwende Rahmenbauteil
+            dickeM: null, dichte: null,  // verwende Rahmenbauteil
             insertIndex: insertIndex
         );
 
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     private void CtrlUnterbauteileListe_Reorder(RALRAREX.Application.UI.UIElemente.ExtendedListView listView, object sourceItem, object targetItem)
@@ -275,7 +274,7 @@ public partial class BauteilDetailsWindow : WindowBase
         int insertIndex = listView.Items.IndexOf(targetItem);
 
         Project.Modify.Bauteile.ReorderUnterbauteil(source, insertIndex);
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     public override void ProjectModified(IModificationSequence modifications)

@@ -7,6 +7,7 @@ using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.UI.UIElemente;
 using RALRAREX.Application.UI.ViewModel;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Vector = RALRAREX.Application.Model.Primitives.Vector;
@@ -30,6 +31,9 @@ public partial class BauteilListeWindow : WindowBase
         this.mEditable = editable;
         this.DataContext = dataContext;
 
+        // The "no nuclide" entry comes first, then every nuclide.
+        this.ctrlComboTestNuklid.ItemsSource = new[] { NuklidManager.NULL }.Concat(App.NUKLID_MANAGER.Nuklide).ToArray();
+
         this.mListManager = new ViewModelListManager<IBauteil, BauteilViewModel>(this.CreateViewModel, this.ctrlListe);
         this.mDetailsWindowManager = new DetailsWindowManager<BauteilDetailsWindow>(this.ctrlButtonDetails, this);
     }
@@ -40,8 +44,8 @@ public partial class BauteilListeWindow : WindowBase
     {
         var result = new BauteilViewModel(bauteil, this.mEditable);
 
-        // updatableTrace is false because a newly built view model has nothing to trace.
-        result.UpdateTestNuklid(this. GetTestNuklid(), updatableTrace: false);
+        // No notification, because nothing is bound to a newly built view model yet.
+        result.UpdateTestNuklid(this. GetTestNuklid(), false);
         return result;
     }
 
@@ -65,7 +69,7 @@ public partial class BauteilListeWindow : WindowBase
 
     protected override void InternalUnloadProject(Project project)
     {
-        this.mListManager.Clear(keepTrace: true);
+        this.mListManager.Clear(true);
     }
 
     // /////////////////////////////////////////////////////////////////////
@@ -91,7 +95,7 @@ public partial class BauteilListeWindow : WindowBase
             if (bar.Unterbauteil != null)
             {
                 // Unterbauteil einfach Referenz-Bauteil neu setzen
-                this.mListManager.LoadFromModel(bar.Bauteil, updatableTrace: true);
+                this.mListManager.LoadFromModel(bar.Bauteil, true);
             }
             else if (bar.Change == AddRemove.Added)
             {
@@ -113,7 +117,7 @@ public partial class BauteilListeWindow : WindowBase
             // Sub-part changes are ignored here, because this list only shows top-level parts.
             if (bc.Target is IBauteil)
             {
-                this.mListManager.LoadFromModel((IBauteil)bc.Target, updatableTrace: true);
+                this.mListManager.LoadFromModel((IBauteil)bc.Target, true);
             }
         }
     }
@@ -173,7 +177,7 @@ public partial class BauteilListeWindow : WindowBase
         var vm = (BauteilViewModel)fe.DataContext;
 
         this.Project.Modify.Bauteile.RemoveBauteil((IBauteil)vm.Bauteil);
-        this.Project.Modify.Finish(ansichtLoeschen: false);
+        this.Project.Modify.Finish(false);
     }
 
     // ================================================================
@@ -206,7 +210,7 @@ public partial class BauteilListeWindow : WindowBase
             Project.Modify.Bauteile.RemoveBauteil((IBauteil)vm.Bauteil);
         }
 
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     private void ctrlContextMenuAdd_Click(object sender, RoutedEventArgs e)
@@ -217,11 +221,11 @@ public partial class BauteilListeWindow : WindowBase
             material: App.MATERIAL_MANAGER.Materials[0],
             position: new Vector(0, 0, 0),
             ausdehnung: new Vector(0.2, 0.2, 0.2),
-            dicke: null, dichte: null,  // verwende Rahmenbauteil
+            dickeM: null, dichte: null,  // verwende Rahmenbauteil
             insertIndex: int.MaxValue
         );
 
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     private void ctrlContextMenuCopy_Click(object sender, RoutedEventArgs e)
@@ -236,7 +240,7 @@ public partial class BauteilListeWindow : WindowBase
                 material: source.Material,
                 position: source.Position,
                 ausdehnung: source.Ausdehnung,
-                dicke: source.Dicke,
+                dickeM: source.Dicke,
                 dichte: source.Dichte,
                 insertIndex: int.MaxValue
             );
@@ -250,7 +254,7 @@ public partial class BauteilListeWindow : WindowBase
                         material: us.Material,
                         position: us.Position,
                         ausdehnung: us.Ausdehnung,
-                        dicke: us.Dicke,
+                        dickeM: us.Dicke,
                         dichte: us.Dichte,
                         insertIndex: int.MaxValue
                     );
@@ -258,7 +262,7 @@ public partial class BauteilListeWindow : WindowBase
             }
         }
 
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     private void CtrlListe_Reorder(ExtendedListView listView, object sourceItem, object targetItem)
@@ -269,7 +273,7 @@ public partial class BauteilListeWindow : WindowBase
         int insertIndex = listView.Items.IndexOf(targetItem);
 
         Project.Modify.Bauteile.ReorderBauteil(source, insertIndex);
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     /// <summary>
@@ -285,11 +289,11 @@ public partial class BauteilListeWindow : WindowBase
             material: App.MATERIAL_MANAGER.Materials[0],
             position: new Vector(0, 0, 0),
             ausdehnung: new Vector(0.2, 0.2, 0.2),
-            dicke: null, dichte: null,  // verwende Rahmenbauteil
+            dickeM: null, dichte: null,  // verwende Rahmenbauteil
             insertIndex: this.ctrlListe.SelectedIndex
         );
 
-        Project.Modify.Finish(ansichtLoeschen: false);
+        Project.Modify.Finish(false);
     }
 
     // ================================================================
@@ -311,7 +315,7 @@ public partial class BauteilListeWindow : WindowBase
 
         foreach (BauteilViewModel vm in this.ctrlListe.Items)
         {
-            vm.UpdateTestNuklid(nuklid, updatableTrace: true);
+            vm.UpdateTestNuklid(nuklid, true);
         }
 
     }

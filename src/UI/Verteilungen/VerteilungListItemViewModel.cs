@@ -14,7 +14,7 @@ namespace RALRAREX.Application.UI.Verteilungen
         public VerteilungListItemViewModel(Model.Views.IVerteilung verteilung, IEditable editable) : base(verteilung, editable)
         {
             Verteilung = verteilung;
-            LoadFromModel();
+            LoadFromModel(false);
         }
 
         //### Override: ViewModelBase ###

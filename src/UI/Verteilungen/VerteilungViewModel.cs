@@ -1,6 +1,5 @@
 using RALRAREX.Application.Calculations.Verteilung;
 using RALRAREX.Application.Model.Primitives;
-using RALRAREX.Application.Model.Sources;
 using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.UI.ViewModel;
 using System;
@@ -17,7 +16,7 @@ namespace RALRAREX.Application.UI.Verteilungen
         public VerteilungViewModel(Model.Views.IVerteilung verteilung, IEditable editable) : base(verteilung, editable)
         {
             Verteilung = verteilung;
-            LoadFromModel();
+            LoadFromModel(false);
         }
 
         //### Override: ViewModelBase ###

@@ -100,10 +100,10 @@ namespace RALRAREX.Application.UI.Verteilungen
 
         private void ctrlContextMenuDelete_Click(object sender, RoutedEventArgs e)
         {
-            // Only the first selected item is removed, even when several are selected; with
-            // nothing selected the cast yields null and the next line throws.
-            var selection = (VerteilungListItemViewModel)ctrlListe.SelectedItem;
-            Project.Modify.Verteilungen.RemoveVerteilung(selection.Verteilung);
+            // Every selected item is removed, as the menu caption says; with nothing selected the
+            // item is hidden.
+            foreach (VerteilungListItemViewModel selection in ctrlListe.SelectedItems)
+                Project.Modify.Verteilungen.RemoveVerteilung(selection.Verteilung);
             Project.Modify.Finish();
         }
 
@@ -123,26 +123,29 @@ namespace RALRAREX.Application.UI.Verteilungen
             // queued or calculating are refused with a message.
             if (item.Verteilung.Status == VerteilungStatus.NoData || item.Verteilung.Status == VerteilungStatus.Dirty || item.Verteilung.Status == VerteilungStatus.Valid)
             {
-                Project.Modify.Verteilungen.SetStatus(item.Verteilung, VerteilungStatus.Queued);
+                Project.Modify.Verteilungen.SetStatus(item.Verteilung, VerteilungStatus.Queued, 0);
                 Project.Modify.Finish();
             }
             else
             {
-                InfoBox.Show("Fehler", "Die Verteilung kann derzeit nicht berechnet werden", $"Die Verteilung kann derzeit nicht berechnet werden, sie ist im Zustand '{item.Verteilung.Status}'");
+                InfoBox.Show("Fehler", "Die Verteilung kann derzeit nicht berechnet werden", $"Die Verteilung kann derzeit nicht berechnet werden, sie ist im Zustand '{item.Verteilung.Status}'", null);
             }
         }
 
         private void ctrlContextMenuCopy_Click(object sender, RoutedEventArgs e)
         {
-            // Like delete, copy works on the first selected item only.
-            var item = ((VerteilungListItemViewModel)ctrlListe.SelectedItem).Verteilung;
+            // Like delete, copy works on every selected item.
+            foreach (VerteilungListItemViewModel selection in ctrlListe.SelectedItems)
+            {
+                var item = selection.Verteilung;
 
-            var copy = Project.Modify.Verteilungen.AddVerteilung(item.Name + " - Kopie", new Model.Primitives.Vector(item.X, item.Y, item.Z),
-                                     item.Dimensionen, item.Dim1, item.Dim2, item.Aufloesung, item.Visible, item.Raumkorrektur, item.Adaptiv, item.Zeit);
+                var copy = Project.Modify.Verteilungen.AddVerteilung(item.Name + " - Kopie", new Model.Primitives.Vector(item.X, item.Y, item.Z),
+                                         item.Dimensionen, item.Dim1, item.Dim2, item.Aufloesung, item.Visible, item.Raumkorrektur, item.Adaptiv, item.Zeit);
             
-            // The copy carries no results yet, so it is marked NoData and has to be calculated
-            // again.
-            Project.Modify.Verteilungen.SetStatus(copy, VerteilungStatus.NoData);
+                // The copy carries no results yet, so it is marked NoData and has to be calculated
+                // again.
+                Project.Modify.Verteilungen.SetStatus(copy, VerteilungStatus.NoData, 0);
+            }
             Project.Modify.Finish();
         }
 
