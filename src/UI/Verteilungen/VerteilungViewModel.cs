@@ -16,7 +16,7 @@ namespace RALRAREX.Application.UI.Verteilungen
         public VerteilungViewModel(Model.Views.IVerteilung verteilung, IEditable editable) : base(verteilung, editable)
         {
             Verteilung = verteilung;
-            LoadFromModel();
+            LoadFromModel(false);
         }
 
         //### Override: ViewModelBase ###
