@@ -24,6 +24,8 @@ namespace RALRAREX.Application
         public static Configuration.ConfigurationFile<Configuration.Application> APPLICATION_CONFIG;
         public static Configuration.ConfigurationFile<Configuration.Application> DEFAULT_APPLICATION_CONFIG;
         public static UI.IRecentProjectManager RECENT_PROJECT_MANAGER;
+        public static Model.Basics.MaterialManager MATERIAL_MANAGER;
+        public static Model.Basics.NuklidManager NUKLID_MANAGER;
 
         [STAThread]
         public static void Main()
