@@ -26,6 +26,7 @@ namespace RALRAREX.Application
         public static UI.IRecentProjectManager RECENT_PROJECT_MANAGER;
         public static Model.Basics.MaterialManager MATERIAL_MANAGER;
         public static Model.Basics.NuklidManager NUKLID_MANAGER;
+        public static Model.Project.Project CURRENT_PROJECT;
 
         [STAThread]
         public static void Main()
