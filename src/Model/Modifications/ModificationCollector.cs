@@ -34,7 +34,7 @@ namespace RALRAREX.Application.Model.Modifications
             var key = Tuple.Create(typeof(T), target);
             if (!mEntityRecords.TryGetValue(key, out ModificationBase record))
             {
-                record = (T)Activator.CreateInstance(typeof(T), target);
+                record = (T)Activator.CreateInstance(typeof(T), new[] { target });
                 mEntityRecords.Add(key, record);
                 mModifications.Add(record);
             }
