@@ -27,6 +27,8 @@ namespace RALRAREX.Application
         public static Model.Settings.ProgramSettings SETTINGS;
         public static Model.Basics.MaterialManager MATERIAL_MANAGER;
         public static Model.Basics.NuklidManager NUKLID_MANAGER;
+        public static UI.WindowManager WINDOW_MANAGER;
+        public static UI.WorkspaceManager WORKSPACE_MANAGER;
         public static Model.Project.Project CURRENT_PROJECT;
 
         [STAThread]
@@ -46,6 +48,7 @@ namespace RALRAREX.Application
             };
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => LOG.Error("Unhandled exception.", e.ExceptionObject as Exception);
 
+            WINDOW_MANAGER = new UI.WindowManager();
             try
             {
                 USER_CONFIG = new Configuration.ConfigurationFile<Configuration.User>("Benutzer", Path.Combine(USER_DIR, Configuration.User.FILE_NAME), loadFromFile: true);
