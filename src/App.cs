@@ -49,20 +49,36 @@ namespace RALRAREX.Application
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => LOG.Error("Unhandled exception.", e.ExceptionObject as Exception);
 
             WINDOW_MANAGER = new UI.WindowManager();
+            UI.MainMenu mainMenu = null;
             try
             {
                 USER_CONFIG = new Configuration.ConfigurationFile<Configuration.User>("Benutzer", Path.Combine(USER_DIR, Configuration.User.FILE_NAME), loadFromFile: true);
-                APPLICATION_CONFIG = new Configuration.ConfigurationFile<Configuration.Application>("Anwendungs", Path.Combine(SYSDATA_DIR, Configuration.Application.FILE_NAME), Path.Combine(SYSDATA_DIR, Configuration.Application.DEFAULTS_FILE_NAME), loadFromFile: true);
+                APPLICATION_CONFIG = new Configuration.ConfigurationFile<Configuration.Application>("Anwendung", Path.Combine(SYSDATA_DIR, Configuration.Application.FILE_NAME), Path.Combine(SYSDATA_DIR, Configuration.Application.DEFAULTS_FILE_NAME), loadFromFile: true);
                 DEFAULT_APPLICATION_CONFIG = new Configuration.ConfigurationFile<Configuration.Application>("Standard", Path.Combine(SYSDATA_DIR, Configuration.Application.DEFAULTS_FILE_NAME), loadFromFile: true);
                 SETTINGS = new Model.Settings.ProgramSettings(USER_CONFIG.Content, APPLICATION_CONFIG.Content);
                 MATERIAL_MANAGER = new Model.Basics.MaterialManager(SYSDATA_DIR);
                 NUKLID_MANAGER = new Model.Basics.NuklidManager(SYSDATA_DIR);
                 RECENT_PROJECT_MANAGER = new UI.RecentProjectManager(USER_CONFIG.Content.RecentProjects);
+                // the windows of the main menu's buttons
+                WORKSPACE_MANAGER = new UI.WorkspaceManager(USER_CONFIG.Content.Workspaces, WINDOW_MANAGER,
+                    typeof(UI.Window3D.Window3D), typeof(UI.Quellen.QuellenListeWindow), typeof(UI.Aufpunkte.AufpunktListeWindow),
+                    typeof(UI.Aufpunkte.AufpunktPosQuellenPosWindow), typeof(UI.Bauteile.BauteilListeWindow),
+                    typeof(UI.Positionen.PositionenListeWindow), typeof(UI.Basisdaten.RpsfWindow));
+
+                mainMenu = new UI.MainMenu();
+                MAIN_WINDOW = mainMenu;
+                app.MainWindow = mainMenu;
+                USER_CONFIG.Content.MainMenuLayout?.ApplyWindowLayout(mainMenu);
+                // after the main menu has loaded its project and its buttons have found their windows
+                mainMenu.Loaded += (sender, e) => mainMenu.ctrlButtonWorkspace1.IsChecked = true;
+                mainMenu.Show();
+                STARTUP_SUCCESSFUL = true;
             }
             catch (Exception ex)
             {
                 LOG.Error("Startup failed.", ex);
                 UI.InfoBox.Show("Fehler", "Programmstart fehlgeschlagen", ex.Message, ex.ToString(), null, unhandledException: true);
+                mainMenu?.Close();
                 return;
             }
 
