@@ -3,15 +3,14 @@ using RALRAREX.Application.Model.Basics;
 using RALRAREX.Application.Model.Primitives;
 using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.UI.Bauteile;
-using RALRAREX.Application.UI.Verteilungen;
 using Xunit;
 
 namespace RALRAREX.Tests
 {
     /// <summary>
-    /// The rows and details of the building-part and distribution windows, loaded from the model.
+    /// The rows of the building-part list, loaded from the model.
     /// </summary>
-    public class FensterViewModelsTests
+    public class BauteileTests
     {
         static readonly MaterialManager MATERIALIEN = new MaterialManager(Sysdata.DIR);
         static readonly NuklidManager NUKLIDE = new NuklidManager(Sysdata.DIR);
@@ -37,26 +36,6 @@ namespace RALRAREX.Tests
             public IEnumerable<IUnterbauteil> Unterbauteile => new IUnterbauteil[0];
         }
 
-        class Verteilung : IVerteilung
-        {
-            public string Name { get; set; }
-            public double X { get; set; }
-            public double Y { get; set; }
-            public double Z { get; set; }
-            public double Dim1 { get; set; }
-            public double Dim2 { get; set; }
-            public double Aufloesung { get; set; }
-            public bool Raumkorrektur { get; set; }
-            public int Zeit { get; set; }
-            public Ebene Dimensionen { get; set; }
-            public int DatenWidth { get; set; }
-            public float[] Daten { get; set; }
-            public VerteilungStatus Status { get; set; }
-            public double Progress { get; set; }
-            public bool Visible { get; set; }
-            public bool Adaptiv { get; set; }
-        }
-
         [Fact]
         public void BauteilZeileZeigtFnDesTestnuklidsBeiEigenerDichte()
         {
@@ -74,18 +53,6 @@ namespace RALRAREX.Tests
             // the "no nuclide" entry of the list reaches the rows as null
             zeile.UpdateTestNuklid(null, false);
             Assert.Null(zeile.FN);
-        }
-
-        [Fact]
-        public void VerteilungDetailsZeigenEckenUndSperrenDieAchseQuerZurEbene()
-        {
-            var verteilung = new Verteilung { X = 1, Y = 2, Z = 3, Dim1 = 4, Dim2 = 5, Aufloesung = 0.5, Dimensionen = Ebene.XZ, Zeit = 24 };
-            var details = new VerteilungViewModel(verteilung, null);
-
-            Assert.Equal((5.0, 2.0, 8.0), (details.MaxX, details.MaxY, details.MaxZ));
-            Assert.Equal((false, true, false), (details.MaxXIsReadonly, details.MaxYIsReadonly, details.MaxZIsReadonly));
-            Assert.True(details.Zeit24hSelected);
-            Assert.Equal("8x10", details.Bildpunkte);
         }
     }
 }
