@@ -46,7 +46,9 @@ namespace RALRAREX.Application.Calculations.Verteilung
             }
 
             // The status is set to Calculating before the thread starts, so the same entry is not
-            // picked again while it runs.
+            // picked again while it runs; the thread is set first, so the check that the status
+            // change runs again does not start a second one.
+            mWorkerThread = new Thread(Berechnung);
             if (mDispatcher.Thread != Thread.CurrentThread)
             {
                 mDispatcher.Invoke(new Action<IVerteilung, double>(ReportProgress), nextEntry, 0.0);
@@ -56,7 +58,6 @@ namespace RALRAREX.Application.Calculations.Verteilung
                 ReportProgress(nextEntry, 0.0);
             }
 
-            mWorkerThread = new Thread(Berechnung);
             mWorkerThread.Start(nextEntry);
         }
 
