@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Controls;
 
 namespace RALRAREX.Application.UI.UIElemente.ExtListView {
@@ -11,9 +10,6 @@ namespace RALRAREX.Application.UI.UIElemente.ExtListView {
         private readonly ListView mListView;
 
         public ListViewLayoutManager(ListView listView) {
-            if (listView == null) {
-                throw new ArgumentNullException("listView");
-            }
             mListView = listView;
         }
     }
