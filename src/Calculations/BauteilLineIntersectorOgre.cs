@@ -1,5 +1,4 @@
 using RALRAREX.Application.Model.Primitives;
-using RALRAREX.Application.Model.Primitives;
 using RALRAREX.Application.Model.Views;
 using Mogre;
 using System.Collections.Generic;

@@ -100,7 +100,7 @@ namespace RALRAREX.Application.Calculations.Verteilung
             try
             {
                 int datenWidth;
-                float[] result = VerteilungsBerechnung.Do(verteilung, mProject.Quellen, mProject.Bauteile, out datenWidth, (double progress) =>
+                float[] result = VerteilungsBerechnung.Do(verteilung, mProject.Quellen, App.CURRENT_PROJECT.Bauteile, out datenWidth, (double progress) =>
                 {
                     // Invoke blocks the worker until the UI thread has applied each progress
                     // update.
