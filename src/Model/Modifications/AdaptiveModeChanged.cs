@@ -4,9 +4,6 @@ namespace RALRAREX.Application.Model.Modifications
     {
         public AdaptiveModeChanged(bool adaptive)
         {
-            Adaptive = adaptive;
         }
-
-        public bool Adaptive { get; }
     }
 }

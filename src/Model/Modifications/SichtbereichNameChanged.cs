@@ -6,9 +6,6 @@ namespace RALRAREX.Application.Model.Modifications
     {
         public SichtbereichNameChanged(ISichtbereich sichtbereich)
         {
-            Sichtbereich = sichtbereich;
         }
-
-        public ISichtbereich Sichtbereich { get; }
     }
 }
