@@ -18,14 +18,9 @@ namespace RALRAREX.Application.PInvoke
         /// </summary>
         public static DateTime? TryGetUtcNow()
         {
-            return TryGetUtcNow(HOST, PORT);
-        }
-
-        internal static DateTime? TryGetUtcNow(string host, int port)
-        {
             try
             {
-                var lookup = Dns.GetHostAddressesAsync(host);
+                var lookup = Dns.GetHostAddressesAsync(HOST);
                 if (!lookup.Wait(TIMEOUT_MS) || lookup.Result.Length == 0)
                     return null;
 
@@ -34,7 +29,7 @@ namespace RALRAREX.Application.PInvoke
                 {
                     socket.SendTimeout = TIMEOUT_MS;
                     socket.ReceiveTimeout = TIMEOUT_MS;
-                    socket.Connect(new IPEndPoint(address, port));
+                    socket.Connect(new IPEndPoint(address, PORT));
 
                     var message = new byte[48];
                     message[0] = 0x1B; // version 3, mode 3 (client)
