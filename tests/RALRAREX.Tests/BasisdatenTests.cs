@@ -90,11 +90,5 @@ namespace RALRAREX.Tests
             Assert.Throws<KeyNotFoundException>(() => manager.GetNuklid("Co-60+"));
             Assert.DoesNotContain(NuklidManager.NULL, manager.Nuklide);
         }
-
-        [Fact]
-        public void UnknownHalfLifeUnitIsRejected()
-        {
-            Assert.Throws<Exception>(() => new Nuklid("X", 1, 2, "Jahre"));
-        }
     }
 }

@@ -1,9 +1,8 @@
-using System.Collections.Generic;
-using RALRAREX.Application.Model.Basics;
 using RALRAREX.Application.Model.Primitives;
 using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.UI.Bauteile;
 using Xunit;
+using static RALRAREX.Tests.Modell;
 
 namespace RALRAREX.Tests
 {
@@ -12,30 +11,6 @@ namespace RALRAREX.Tests
     /// </summary>
     public class BauteileTests
     {
-        static readonly MaterialManager MATERIALIEN = new MaterialManager(Sysdata.DIR);
-        static readonly NuklidManager NUKLIDE = new NuklidManager(Sysdata.DIR);
-
-        class Wand : IBauteil
-        {
-            public Material Material { get; set; } = MATERIALIEN.GetMaterial("Beton");
-            public string Name { get; set; }
-            public double X => Position.X;
-            public double Y => Position.Y;
-            public double Z => Position.Z;
-            public Vector Position { get; set; }
-            public double dX => Ausdehnung.X;
-            public double dY => Ausdehnung.Y;
-            public double dZ => Ausdehnung.Z;
-            public Vector Ausdehnung { get; set; }
-            public double? Dicke { get; set; }
-            public double? Dichte { get; set; }
-            public double WinkelX => 0;
-            public double WinkelY => 0;
-            public double WinkelZ => 0;
-            public Vector Rotation => default;
-            public IEnumerable<IUnterbauteil> Unterbauteile => new IUnterbauteil[0];
-        }
-
         [Fact]
         public void BauteilZeileZeigtFnDesTestnuklidsBeiEigenerDichte()
         {

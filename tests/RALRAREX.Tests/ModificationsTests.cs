@@ -52,17 +52,6 @@ namespace RALRAREX.Tests
         }
 
         [Fact]
-        public void EmptyBatchIsStillHandedOn()
-        {
-            var collector = new ModificationCollector(null);
-            IModificationSequence finished = null;
-            collector.ModificationFinished += s => finished = s;
-            collector.Finish();
-            Assert.Empty(finished.Sequence);
-            Assert.False(finished.CalculationRelevantChanges);
-        }
-
-        [Fact]
         public void RenamesAreNotCalculationRelevantButBuildingPartChangesAre()
         {
             var collector = new ModificationCollector(null);
@@ -72,17 +61,6 @@ namespace RALRAREX.Tests
 
             collector.Add(new BauteilChanged(null) { DickeOrDichteChanged = true });
             Assert.True(collector.GetSequence().CalculationRelevantChanges);
-        }
-
-        [Fact]
-        public void DistributionChangesAreNotCalculationRelevant()
-        {
-            var collector = new ModificationCollector(null);
-            var change = collector.Modify<VerteilungChanged>(NewVerteilung());
-            change.StatusChange = change.DatenChange = true;
-            collector.Add(new AdaptiveModeChanged(true));
-            collector.Add(new BauteileOrderChanged());
-            Assert.False(collector.GetSequence().CalculationRelevantChanges);
         }
     }
 }

@@ -1,6 +1,7 @@
 using RALRAREX.Application.Model.Views;
 using RALRAREX.Application.UI.Verteilungen;
 using Xunit;
+using static RALRAREX.Tests.Modell;
 
 namespace RALRAREX.Tests
 {
@@ -9,26 +10,6 @@ namespace RALRAREX.Tests
     /// </summary>
     public class VerteilungenTests
     {
-        class Verteilung : IVerteilung
-        {
-            public string Name { get; set; }
-            public double X { get; set; }
-            public double Y { get; set; }
-            public double Z { get; set; }
-            public double Dim1 { get; set; }
-            public double Dim2 { get; set; }
-            public double Aufloesung { get; set; }
-            public bool Raumkorrektur { get; set; }
-            public int Zeit { get; set; }
-            public Ebene Dimensionen { get; set; }
-            public int DatenWidth { get; set; }
-            public float[] Daten { get; set; }
-            public VerteilungStatus Status { get; set; }
-            public double Progress { get; set; }
-            public bool Visible { get; set; }
-            public bool Adaptiv { get; set; }
-        }
-
         [Fact]
         public void VerteilungDetailsZeigenEckenUndSperrenDieAchseQuerZurEbene()
         {
