@@ -22,6 +22,14 @@ namespace RALRAREX.Application.Model.Primitives
         }
 
         /// <summary>
+        /// Channels on a 0 to 255 scale.
+        /// </summary>
+        public Color(byte r, byte g, byte b, byte a)
+            : this(r / 255f, g / 255f, b / 255f, a / 255f)
+        {
+        }
+
+        /// <summary>
         /// Scales all four channels, alpha included.
         /// </summary>
         public static Color operator *(Color c, double f)
@@ -52,7 +60,7 @@ namespace RALRAREX.Application.Model.Primitives
             {
                 v = (v << 8) | 0xFF;
             }
-            color = new Color((byte)(v >> 24) / 255f, (byte)(v >> 16) / 255f, (byte)(v >> 8) / 255f, (byte)v / 255f);
+            color = new Color((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             return true;
         }
 
