@@ -22,7 +22,9 @@ namespace RALRAREX.Application.PInvoke
             {
                 var lookup = Dns.GetHostAddressesAsync(HOST);
                 if (!lookup.Wait(TIMEOUT_MS) || lookup.Result.Length == 0)
+                {
                     return null;
+                }
 
                 var address = lookup.Result[0];
                 using (var socket = new Socket(address.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
@@ -35,13 +37,17 @@ namespace RALRAREX.Application.PInvoke
                     message[0] = 0x1B; // version 3, mode 3 (client)
                     socket.Send(message);
                     if (socket.Receive(message) < 48)
+                    {
                         return null;
+                    }
 
                     // transmit timestamp: seconds and fraction since the era start, big-endian
                     ulong seconds = (ulong)message[40] << 24 | (ulong)message[41] << 16 | (ulong)message[42] << 8 | message[43];
                     ulong fraction = (ulong)message[44] << 24 | (ulong)message[45] << 16 | (ulong)message[46] << 8 | message[47];
                     if (seconds == 0)
+                    {
                         return null;
+                    }
 
                     // values with the top bit clear belong to the era starting in 2036 (RFC 4330)
                     var eraStart = (seconds & 0x80000000) != 0

@@ -11,7 +11,7 @@ namespace RALRAREX.Application.Model.Basics
     /// </summary>
     public class NuklidManager : INuklidResolver
     {
-        public const string NUKLID_DATEI = "nuklide.txt";
+        private const string NUKLID_DATEI = "nuklide.txt";
 
         /// <summary>
         /// Stands for "no nuclide"; it is not part of Nuklide and is compared by reference.
