@@ -18,9 +18,14 @@ namespace RALRAREX.Application.PInvoke
         /// </summary>
         public static DateTime? TryGetUtcNow()
         {
+            return TryGetUtcNow(HOST, PORT);
+        }
+
+        internal static DateTime? TryGetUtcNow(string host, int port)
+        {
             try
             {
-                var lookup = Dns.GetHostAddressesAsync(HOST);
+                var lookup = Dns.GetHostAddressesAsync(host);
                 if (!lookup.Wait(TIMEOUT_MS) || lookup.Result.Length == 0)
                 {
                     return null;
@@ -31,7 +36,7 @@ namespace RALRAREX.Application.PInvoke
                 {
                     socket.SendTimeout = TIMEOUT_MS;
                     socket.ReceiveTimeout = TIMEOUT_MS;
-                    socket.Connect(new IPEndPoint(address, PORT));
+                    socket.Connect(new IPEndPoint(address, port));
 
                     var message = new byte[48];
                     message[0] = 0x1B; // version 3, mode 3 (client)

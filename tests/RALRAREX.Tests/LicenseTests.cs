@@ -1,5 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using RALRAREX.Application.License;
+using RALRAREX.Application.PInvoke;
 using Xunit;
 
 namespace RALRAREX.Tests
@@ -23,6 +26,19 @@ namespace RALRAREX.Tests
             var changed = TEXT.Replace("Volumen: 10", "Volumen: 1000");
             var ex = Assert.Throws<Exception>(() => new SignedLicense(changed + "Signatur: " + signature));
             Assert.Equal("Die Signatur der Lizenzdatei ist ungültig.", ex.Message);
+        }
+
+        [Fact]
+        public void InternetTimeIsNullWhenTheServerCannotBeReached()
+        {
+            // a port on this machine that was free a moment ago: nothing answers there
+            int port;
+            using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            }
+
+            Assert.Null(InternetTime.TryGetUtcNow("localhost", port));
         }
     }
 }

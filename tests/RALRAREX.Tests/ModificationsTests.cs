@@ -62,5 +62,14 @@ namespace RALRAREX.Tests
             collector.Add(new BauteilChanged(null) { DickeOrDichteChanged = true });
             Assert.True(collector.GetSequence().CalculationRelevantChanges);
         }
+
+        [Fact]
+        public void DistributionChangesAreNotCalculationRelevant()
+        {
+            var collector = new ModificationCollector(null);
+            var change = collector.Modify<VerteilungChanged>(NewVerteilung());
+            change.StatusChange = change.DatenChange = true;
+            Assert.False(collector.GetSequence().CalculationRelevantChanges);
+        }
     }
 }
