@@ -76,19 +76,16 @@ namespace RALRAREX.Application.UI.Aufpunkte
     /// </summary>
     public override void ProjectModified(IModificationSequence modifications)
     {
+      foreach (var aufpunktModification in modifications.GetType<AufpunktChanged>())
+      {
+        this.mList.ApplyChange(aufpunktModification, true);
+      }
       if (modifications.CalculationRelevantChanges ||
         modifications.GetType<AufpunktPositionChanged>().Length > 0 ||
         modifications.HasType<AdaptiveModeChanged>())
       {
         this.UpdateAdaptiveMode();
         this.mList.LoadFromModel(true);
-      }
-      else
-      {
-        foreach (var aufpunktModification in modifications.GetType<AufpunktChanged>())
-        {
-          this.mList.ApplyChange(aufpunktModification, true);
-        }
       }
     }
 

@@ -121,6 +121,10 @@ namespace RALRAREX.Application.UI.Quellen
                 var quelle = ((QuelleViewModel)item).Quelle;
 
                 var copy = Project.Modify.Quellen.AddQuelle(quelle.Name + " - Kopie", quelle.Nuklid, quelle.Aktivitaet, quelle.AnzahlProTag, quelle.RedFaktor);
+                if (quelle.Abschirmung != null)
+                {
+                    Project.Modify.Quellen.SetAbschirmung(copy, quelle.Abschirmung.Material, quelle.Abschirmung.Dicke);
+                }
 
                 foreach (var position in quelle.Positionen)
                 {

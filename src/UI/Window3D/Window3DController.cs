@@ -316,6 +316,9 @@ namespace RALRAREX.Application.UI.Window3D
 
 		private void AddBauteilBase(IBauteilBase bauteil)
 		{
+			if (mRenderedBauteile.ContainsKey(bauteil)) {
+				return;
+			}
 			var obj = AddBauteilRenderObject(bauteil);
 			if (bauteil is IBauteil) {
 				foreach (var u in ((IBauteil)bauteil).Unterbauteile) {
@@ -672,14 +675,15 @@ namespace RALRAREX.Application.UI.Window3D
 
 		private void AddAufpunktPosition(IAufpunktPosition pos)
 		{
+			if (mRenderedAufpunktPositionen.ContainsKey(pos)) {
+				return;
+			}
 			var material = CreateMaterial(App.SETTINGS.ColorAufpunkt);
 			var objRootNode = mRenderer.CreateSceneNode();
 			var objNode = mRenderer.CreateSphere(0.2f, material, pos);
 			objNode.GetAttachedObject(0).RenderQueueGroup = 55;
 			objRootNode.AddChild(objNode);
 			objRootNode.Position = ToMogreVector(pos.Position);
-			// Dictionary.Add throws if the position is already rendered. HandleProjectModified
-			// adds without checking first.
 			mRenderedAufpunktPositionen.Add(pos,mRenderer.Add(objRootNode, GetColorSetter(material)));
 		}
 
@@ -716,6 +720,9 @@ namespace RALRAREX.Application.UI.Window3D
 
 		private void AddQuellePosition(IQuellePosition pos)
 		{
+			if (mRenderedQuellePositionen.ContainsKey(pos)) {
+				return;
+			}
 			var material = CreateMaterial(App.SETTINGS.ColorQuelle);
 			var objRootNode = mRenderer.CreateSceneNode();
 			var objNode = mRenderer.CreateSphere(0.2f, material, pos);
