@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 
@@ -11,7 +12,7 @@ namespace RALRAREX.Application.Model.Basics
     /// Holds the material set of the current project. The selectable material files lie in
     /// sysdata/materialien, the RPSF tables they name in sysdata/basisdaten.
     /// </summary>
-    public class MaterialManager : IMaterialResolver
+    public class MaterialManager : IMaterialResolver, INotifyPropertyChanged
     {
         /// <summary>
         /// The material set of legacy projects and of projects not saved yet.
@@ -34,6 +35,8 @@ namespace RALRAREX.Application.Model.Basics
         }
 
         public Material[] Materials { get; private set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public string[] MaterialFiles { get; }
 
@@ -102,6 +105,7 @@ namespace RALRAREX.Application.Model.Basics
             }
             Materials = materialien.ToArray();
             mMaterialien = map;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Materials)));
         }
     }
 }

@@ -45,7 +45,6 @@ namespace RALRAREX.Application.UI.Aufpunkte
       // the list window.
       this.editable = new Editable(null, r => r.EditAufpunkte);
       this.mList = new ViewModelListManager<IAufpunktPosition, AufpunktPositionViewModel>(CreatePositionViewModel, ctrlPositionenListe);
-      this.UpdateView(true);
     }
 
     /// <summary>
@@ -158,6 +157,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
 
       if (aufpunkt == null)
       {
+        this.mCurrent = null;
         this.mList.Clear(true);
         this.DataContext = null;
         this.ctrlPositionenListe.ItemsSource = null;

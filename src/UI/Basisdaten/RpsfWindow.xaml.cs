@@ -17,7 +17,8 @@ namespace RALRAREX.Application.UI.Basisdaten
     {
         /// <summary>
         /// Columns are built and the view model created only on the first time the window becomes
-        /// visible, so columns are not added twice.
+        /// visible, so columns are not added twice; after that each loaded project gets a new view
+        /// model.
         /// </summary>
         private bool mInitialized = false;
 
@@ -31,7 +32,10 @@ namespace RALRAREX.Application.UI.Basisdaten
         }
         protected override void InternalLoadProject(Model.Project.Project project)
         {
-
+            if (mInitialized)
+            {
+                DataContext = new ViewModel();
+            }
         }
         protected override void InternalUnloadProject(Model.Project.Project project)
         {

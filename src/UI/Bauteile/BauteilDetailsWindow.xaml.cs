@@ -117,6 +117,7 @@ public partial class BauteilDetailsWindow : WindowBase
         if (current == null)
         {
             //falls kein oder mehrere bauteile markiert sind einfach nichts anzeigen
+            this.mCurrent = null;
             this.DataContext = null;
             this.ctrlMessageFrame.Visibility = Visibility.Visible;
             this.ctrlGridDetails.Visibility = Visibility.Collapsed;

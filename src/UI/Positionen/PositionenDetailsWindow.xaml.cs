@@ -83,8 +83,9 @@ namespace RALRAREX.Application.UI.Positionen
         }
 
         /// <summary>
-        /// Added or removed positions change the neighbours; a change of the shown position or
-        /// of anything its dose values depend on rebuilds the values and the source list.
+        /// Added or removed positions change the neighbours; a change of a position or a source
+        /// (names included) or of anything the dose values depend on rebuilds the values and the
+        /// source list.
         /// </summary>
         public override void ProjectModified(IModificationSequence modifications)
         {
@@ -93,7 +94,7 @@ namespace RALRAREX.Application.UI.Positionen
 
             if (modifications.GetType<PositionChanged>().Any(c => c.Added || c.Removed))
                 UpdateView(new object[] { mCurrent });
-            else if (modifications.GetType<PositionChanged>().Any(c => c.Target == mCurrent)
+            else if (modifications.HasType<PositionChanged>() || modifications.HasType<QuelleChanged>()
                 || modifications.CalculationRelevantChanges || modifications.HasType<AdaptiveModeChanged>())
                 ShowPosition();
         }
