@@ -493,6 +493,7 @@ namespace RALRAREX.Application.UI
             var dlg = new Projekt.ProjektSpeichernUnterWindow();
             dlg.ctrlName.Text = name;
             dlg.ctrlFolder.Text = folder;
+            dlg.ctrlAltesFormat.IsEnabled = App.CURRENT_PROJECT.LegacyFormat;
 
             var res = dlg.ShowDialog();
             if (res.HasValue && res.Value)

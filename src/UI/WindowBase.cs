@@ -71,9 +71,8 @@ namespace RALRAREX.Application.UI
             if (!result.CaptureWindowLayout(this))
             {
                 // When capturing fails, the previously applied layout is kept instead of saving an
-                // incomplete one.
-                if (layout != null)
-                    return layout;
+                // incomplete one, and none when none was applied.
+                return layout;
             }
 
             var customLayout = CaptureCustomLayout();

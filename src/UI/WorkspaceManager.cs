@@ -33,6 +33,9 @@ namespace RALRAREX.Application.UI
         public void SwitchToWorkspace(string name)
         {
             CaptureCurrent();
+            // Hidden first, so each details window follows its parent's reopening.
+            foreach (var type in mWindowTypes)
+                mWindowManager.Close(mWindowManager.Get(type));
             mCurrent = mWorkspaces.First(w => w.Name == name);
 
             foreach (var type in mWindowTypes)

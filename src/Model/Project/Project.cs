@@ -137,6 +137,9 @@ namespace RALRAREX.Application.Model.Project{
                     fi.CopyTo(Path.Combine(location, fi.Name));
                 }
             }
+            if(!String.IsNullOrEmpty(Folder) && Folder != location && File.Exists(Path.Combine(Folder, MATERIALIEN_DATEI))){
+                File.Copy(Path.Combine(Folder, MATERIALIEN_DATEI), Path.Combine(location, MATERIALIEN_DATEI), true);
+            }
 
             // Folder and format are switched before writing, so ProjectSave writes to the new
             // location and uses the new format's file name.
