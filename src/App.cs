@@ -46,7 +46,6 @@ namespace RALRAREX.Application
                 UI.InfoBox.Show("Fehler", "Unerwarteter Fehler", e.Exception.Message, e.Exception.ToString(), null, unhandledException: true);
                 e.Handled = true;
             };
-            AppDomain.CurrentDomain.UnhandledException += (sender, e) => LOG.Error("Unhandled exception.", e.ExceptionObject as Exception);
 
             WINDOW_MANAGER = new UI.WindowManager();
             UI.MainMenu mainMenu = null;

@@ -33,12 +33,7 @@ namespace RALRAREX.Application.Serializers
 
                 while (reader.MoveNext())
                 {
-                    var dicke = reader.GetDouble(colDicke, ci);
-                    if (dicken.Count > 0 && dicke <= dicken[dicken.Count - 1])
-                    {
-                        throw new Exception($"Fehler in Zeile {reader.CurrentLineNo} in Datei '{fileName}': die Dicken müssen aufsteigend sein.");
-                    }
-                    dicken.Add(dicke);
+                    dicken.Add(reader.GetDouble(colDicke, ci));
                     for (int i = 0; i < nuklide.Length; i++)
                     {
                         if (i != colDicke)

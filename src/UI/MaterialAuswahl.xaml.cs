@@ -40,8 +40,7 @@ namespace RALRAREX.Application.UI
 			if (dialog.ShowDialog() == true)
 			{
 				materialFile = dialog.MaterialFile;
-				if (App.USER_CONFIG != null)
-					App.USER_CONFIG.Content.RecentMaterialFile = materialFile;
+				App.USER_CONFIG.Content.RecentMaterialFile = materialFile;
 				return true;
 			}
 			else

@@ -9,13 +9,13 @@ namespace Mogre
 {
     public class Mesh
     {
-        private float mBoundingSphereRadius;
-
         internal Mesh()
         {
         }
 
-        public void _setBoundingSphereRadius(float radius) => mBoundingSphereRadius = radius;
+        public void _setBoundingSphereRadius(float radius)
+        {
+        }
     }
 
     public class MeshPtr : Mesh

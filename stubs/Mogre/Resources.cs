@@ -1,6 +1,5 @@
 // Stand-in for Mogre, the .NET wrapper of the OGRE 3D engine, which cannot be had here. It draws
-// nothing. This file: materials, textures, images and meshes; they keep what is set on them.
-using System.Collections.Generic;
+// nothing. This file: materials, textures and images; they keep only their names.
 
 namespace Mogre
 {
@@ -19,39 +18,21 @@ namespace Mogre
 
     public class Material
     {
-        /// <summary>
-        /// Shared by a material and every MaterialPtr made from it.
-        /// </summary>
-        private sealed class State
-        {
-            public string Name;
-            public bool ReceiveShadows = true;
-            public readonly Technique Technique = new Technique();
-            public SceneBlendType? BlendType;
-            public SceneBlendFactor? SourceFactor, DestFactor;
-            public ColourValue Ambient, Diffuse, SelfIllumination;
-            public bool DepthWriteEnabled = true, LightingEnabled = true;
-        }
-
-        private readonly State mState;
+        private readonly Technique mTechnique = new Technique();
 
         internal Material(string name)
         {
-            mState = new State { Name = name };
+            Name = name;
         }
 
         protected Material(Material other)
+            : this(other.Name)
         {
-            mState = other.mState;
         }
 
-        public string Name => mState.Name;
+        public string Name { get; }
 
-        public bool ReceiveShadows
-        {
-            get { return mState.ReceiveShadows; }
-            set { mState.ReceiveShadows = value; }
-        }
+        public bool ReceiveShadows { get; set; }
 
         /// <summary>
         /// A material has one technique with one pass.
@@ -59,31 +40,36 @@ namespace Mogre
         public Technique GetTechnique(ushort index)
         {
             if (index != 0) throw new System.ArgumentOutOfRangeException(nameof(index));
-            return mState.Technique;
+            return mTechnique;
         }
 
         public void SetSceneBlending(SceneBlendType sbt)
         {
-            mState.BlendType = sbt;
-            mState.SourceFactor = mState.DestFactor = null;
         }
 
         public void SetSceneBlending(SceneBlendFactor sourceFactor, SceneBlendFactor destFactor)
         {
-            mState.BlendType = null;
-            mState.SourceFactor = sourceFactor;
-            mState.DestFactor = destFactor;
         }
 
-        public void SetAmbient(float red, float green, float blue) => mState.Ambient = new ColourValue(red, green, blue);
+        public void SetAmbient(float red, float green, float blue)
+        {
+        }
 
-        public void SetDiffuse(float red, float green, float blue, float alpha) => mState.Diffuse = new ColourValue(red, green, blue, alpha);
+        public void SetDiffuse(float red, float green, float blue, float alpha)
+        {
+        }
 
-        public void SetSelfIllumination(ColourValue selfIllum) => mState.SelfIllumination = selfIllum;
+        public void SetSelfIllumination(ColourValue selfIllum)
+        {
+        }
 
-        public void SetDepthWriteEnabled(bool enabled) => mState.DepthWriteEnabled = enabled;
+        public void SetDepthWriteEnabled(bool enabled)
+        {
+        }
 
-        public void SetLightingEnabled(bool enabled) => mState.LightingEnabled = enabled;
+        public void SetLightingEnabled(bool enabled)
+        {
+        }
     }
 
     public class MaterialPtr : Material
@@ -114,52 +100,31 @@ namespace Mogre
 
     public class Pass
     {
-        private readonly List<TextureUnitState> mTextureUnitStates = new List<TextureUnitState>();
-
-        public TextureUnitState CreateTextureUnitState(string textureName)
-        {
-            var state = new TextureUnitState(textureName);
-            mTextureUnitStates.Add(state);
-            return state;
-        }
+        public TextureUnitState CreateTextureUnitState(string textureName) => new TextureUnitState();
     }
 
     public class TextureUnitState
     {
         public enum TextureAddressingMode { TAM_CLAMP }
 
-        private readonly string mTextureName;
-        private TextureAddressingMode? mAddressingMode;
-
-        internal TextureUnitState(string textureName)
+        internal TextureUnitState()
         {
-            mTextureName = textureName;
         }
 
-        public void SetTextureAddressingMode(TextureAddressingMode tam) => mAddressingMode = tam;
+        public void SetTextureAddressingMode(TextureAddressingMode tam)
+        {
+        }
     }
 
     public class MaterialManager
     {
-        private readonly Dictionary<string, MaterialPtr> mMaterials = new Dictionary<string, MaterialPtr>();
-
         public static MaterialManager Singleton { get; } = new MaterialManager();
 
-        /// <summary>
-        /// As in OGRE, a name can be created only once.
-        /// </summary>
-        public ResourcePtr Create(string name, string group)
-        {
-            var material = new MaterialPtr(name);
-            mMaterials.Add(name, material);
-            return new ResourcePtr(material);
-        }
+        public ResourcePtr Create(string name, string group) => new ResourcePtr(new MaterialPtr(name));
     }
 
     public class Texture
     {
-        private Image mImage;
-
         internal Texture(string name)
         {
             Name = name;
@@ -168,7 +133,9 @@ namespace Mogre
         public string Name { get; }
         public TextureType TextureType { get; set; }
 
-        public void LoadImage(Image img) => mImage = img;
+        public void LoadImage(Image img)
+        {
+        }
     }
 
     public class TexturePtr : Texture
@@ -183,35 +150,17 @@ namespace Mogre
 
     public class TextureManager
     {
-        private readonly Dictionary<string, TexturePtr> mTextures = new Dictionary<string, TexturePtr>();
-
         public static TextureManager Singleton { get; } = new TextureManager();
 
-        public ResourcePtr Create(string name, string group)
-        {
-            var texture = new TexturePtr(name);
-            mTextures.Add(name, texture);
-            return new ResourcePtr(texture);
-        }
+        public ResourcePtr Create(string name, string group) => new ResourcePtr(new TexturePtr(name));
     }
 
     public class Image
     {
-        private byte[] mData;
-        private uint mWidth, mHeight;
-        private PixelFormat mFormat;
-
         /// <summary>
-        /// Takes the pixels in rows of width pixels; returns this image.
+        /// Returns this image.
         /// </summary>
-        public Image LoadDynamicImage(byte[] data, uint width, uint height, PixelFormat format)
-        {
-            mData = data;
-            mWidth = width;
-            mHeight = height;
-            mFormat = format;
-            return this;
-        }
+        public Image LoadDynamicImage(byte[] data, uint width, uint height, PixelFormat format) => this;
     }
 
     public class ResourceGroupManager

@@ -1,6 +1,6 @@
 // Stand-in for Mogre, the .NET wrapper of the OGRE 3D engine, which cannot be had here. It draws
-// nothing. This file: the scene. Nodes keep their children, parent, position, scale and attached
-// objects; objects keep what is set on them. Orientations are not kept (nothing is drawn), so a
+// nothing. This file: the scene. Nodes keep their children, parent, position and attached
+// objects; what nothing reads back (scale, orientation, geometry, directions) is not kept, so a
 // local translation moves a node like one in its parent's space, and a ray query finds nothing.
 using System.Collections;
 using System.Collections.Generic;
@@ -39,7 +39,6 @@ namespace Mogre
         public enum TransformSpace { TS_LOCAL }
 
         private readonly List<Node> mChildren = new List<Node>();
-        private Vector3 mScale = new Vector3(1, 1, 1);
 
         internal Node()
         {
@@ -67,7 +66,9 @@ namespace Mogre
 
         public void SetPosition(float x, float y, float z) => Position = new Vector3(x, y, z);
 
-        public void SetScale(float x, float y, float z) => mScale = new Vector3(x, y, z);
+        public void SetScale(float x, float y, float z)
+        {
+        }
 
         public void Translate(Vector3 d) => Position += d;
 
@@ -113,19 +114,8 @@ namespace Mogre
             }
         }
 
-        /// <summary>
-        /// Sets the visibility of the attached objects, and of those of all children.
-        /// </summary>
         public void SetVisible(bool visible)
         {
-            foreach (var obj in mObjects)
-            {
-                obj.Visible = visible;
-            }
-            foreach (var child in Children)
-            {
-                ((SceneNode)child).SetVisible(visible);
-            }
         }
 
         public void _updateBounds()
@@ -138,8 +128,6 @@ namespace Mogre
         internal MovableObject()
         {
         }
-
-        internal bool Visible { get; set; } = true;
 
         public object UserObject { get; set; }
 
@@ -157,40 +145,35 @@ namespace Mogre
     public class Entity : MovableObject
     {
         private readonly MeshPtr mMesh = new MeshPtr();
-        private MaterialPtr mMaterial;
 
         internal Entity()
         {
         }
 
-        public void SetMaterial(MaterialPtr material) => mMaterial = material;
+        public void SetMaterial(MaterialPtr material)
+        {
+        }
 
         public MeshPtr GetMesh() => mMesh;
     }
 
-    /// <summary>
-    /// Keeps the positions and indices given between Begin and End.
-    /// </summary>
     public class ManualObject : MovableObject
     {
-        private readonly List<Vector3> mPositions = new List<Vector3>();
-        private readonly List<uint> mIndices = new List<uint>();
-        private string mMaterialName;
-        private RenderOperation.OperationTypes mOperationType;
-
         internal ManualObject()
         {
         }
 
-        public void EstimateVertexCount(uint vcount) => mPositions.Capacity = (int)vcount;
+        public void EstimateVertexCount(uint vcount)
+        {
+        }
 
         public void Begin(string materialName, RenderOperation.OperationTypes opType = RenderOperation.OperationTypes.OT_TRIANGLE_LIST)
         {
-            mMaterialName = materialName;
-            mOperationType = opType;
         }
 
-        public void Position(float x, float y, float z) => mPositions.Add(new Vector3(x, y, z));
+        public void Position(float x, float y, float z)
+        {
+        }
 
         public void TextureCoord(float u, float v)
         {
@@ -200,14 +183,12 @@ namespace Mogre
         {
         }
 
-        public void Index(uint idx) => mIndices.Add(idx);
+        public void Index(uint idx)
+        {
+        }
 
-        /// <summary>
-        /// Two triangles, as in OGRE.
-        /// </summary>
         public void Quad(uint i1, uint i2, uint i3, uint i4)
         {
-            mIndices.AddRange(new[] { i1, i2, i3, i1, i3, i4 });
         }
 
         public void End()
@@ -218,7 +199,6 @@ namespace Mogre
     public class Camera : MovableObject
     {
         private float mOrthoHeight = 100;
-        private Vector3 mLookAt;
 
         internal Camera()
         {
@@ -227,7 +207,9 @@ namespace Mogre
         public ProjectionType ProjectionType { get; set; } = ProjectionType.PT_PERSPECTIVE;
         public Vector3 Position { get; set; }
 
-        public void LookAt(Vector3 targetPoint) => mLookAt = targetPoint;
+        public void LookAt(Vector3 targetPoint)
+        {
+        }
 
         public float NearClipDistance { get; set; } = 100;
         public float FarClipDistance { get; set; } = 100000;
@@ -264,8 +246,6 @@ namespace Mogre
     {
         public enum LightTypes { LT_DIRECTIONAL }
 
-        private Vector3 mDirection = new Vector3(0, 0, 1);
-
         internal Light()
         {
         }
@@ -275,7 +255,9 @@ namespace Mogre
         public ColourValue SpecularColour { get; set; }
         public Vector3 Position { get; set; }
 
-        public void SetDirection(float x, float y, float z) => mDirection = new Vector3(x, y, z);
+        public void SetDirection(float x, float y, float z)
+        {
+        }
     }
 
     public class RaySceneQuery
@@ -287,9 +269,9 @@ namespace Mogre
         public Ray Ray { get; set; }
         public uint QueryMask { get; set; } = 0xFFFFFFFF;
 
-        private bool mSortByDistance;
-
-        public void SetSortByDistance(bool sort) => mSortByDistance = sort;
+        public void SetSortByDistance(bool sort)
+        {
+        }
 
         /// <summary>
         /// Finds nothing: the stand-in has no geometry to hit.

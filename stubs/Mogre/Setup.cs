@@ -8,12 +8,12 @@ namespace Mogre
 {
     public class NameValuePairList
     {
-        private readonly Dictionary<string, string> mValues = new Dictionary<string, string>();
-
+        /// <summary>
+        /// Not kept: no render system reads the parameters.
+        /// </summary>
         public string this[string key]
         {
-            get { return mValues[key]; }
-            set { mValues[key] = value; }
+            set { }
         }
 
         public NameValuePairList ReadOnlyInstance => this;
@@ -95,8 +95,6 @@ namespace Mogre
 
     public class RenderWindow
     {
-        private readonly List<Viewport> mViewports = new List<Viewport>();
-
         internal RenderWindow(uint width, uint height)
         {
             Width = width;
@@ -106,12 +104,7 @@ namespace Mogre
         internal uint Width { get; }
         internal uint Height { get; }
 
-        public Viewport AddViewport(Camera cam)
-        {
-            var viewport = new Viewport(this, cam);
-            mViewports.Add(viewport);
-            return viewport;
-        }
+        public Viewport AddViewport(Camera cam) => new Viewport(this);
 
         public void Update(bool swapBuffers)
         {
@@ -128,13 +121,11 @@ namespace Mogre
     public class Viewport
     {
         private readonly RenderWindow mWindow;
-        private readonly Camera mCamera;
         private float mWidth = 1, mHeight = 1;
 
-        internal Viewport(RenderWindow window, Camera camera)
+        internal Viewport(RenderWindow window)
         {
             mWindow = window;
-            mCamera = camera;
         }
 
         public int ActualWidth => (int)(mWindow.Width * mWidth);

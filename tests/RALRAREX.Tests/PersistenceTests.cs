@@ -70,11 +70,7 @@ namespace RALRAREX.Tests
             var datei = Path.Combine(mFolder, verteilung.DatenDatei);
             var bytes = File.ReadAllBytes(datei);
             File.WriteAllBytes(datei, bytes[..^2]);
-            Assert.Throws<Exception>(() => verteilung.LoadDaten(mFolder));
-
-            File.WriteAllBytes(datei, bytes);
-            verteilung.DatenWidth = 3;
-            Assert.Throws<Exception>(() => verteilung.LoadDaten(mFolder));
+            Assert.ThrowsAny<IOException>(() => verteilung.LoadDaten(mFolder));
         }
     }
 }

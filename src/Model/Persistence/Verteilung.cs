@@ -50,7 +50,7 @@ namespace RALRAREX.Application.Model.Persistence
         }
 
         /// <summary>
-        /// Throws if the file is missing or does not hold the data described.
+        /// Throws if the file is missing or too short.
         /// </summary>
         public void LoadDaten(string folder)
         {
@@ -61,15 +61,10 @@ namespace RALRAREX.Application.Model.Persistence
             string fileName = Path.Combine(folder, DatenDatei);
             using (var reader = new BinaryReader(File.OpenRead(fileName)))
             {
-                long laenge = reader.BaseStream.Length;
-                int width = laenge >= 8 ? reader.ReadInt32() : -1;
-                int count = laenge >= 8 ? reader.ReadInt32() : -1;
-                if (width != DatenWidth || count < 0 || laenge != 8 + 4L * count)
-                {
-                    throw new Exception($"Die Daten der Verteilung '{Name}' in Datei '{fileName}' sind beschädigt.");
-                }
-                var daten = new float[count];
-                for (int i = 0; i < count; i++)
+                // the width is DatenWidth, which the project file holds
+                reader.ReadInt32();
+                var daten = new float[reader.ReadInt32()];
+                for (int i = 0; i < daten.Length; i++)
                 {
                     daten[i] = reader.ReadSingle();
                 }

@@ -46,19 +46,15 @@ namespace RALRAREX.Application.Model.Primitives
         }
 
         /// <summary>
-        /// Reads "#RRGGBBAA" or "#RRGGBB" (alpha 1); false for anything else.
+        /// Reads "#RRGGBBAA"; false for anything else.
         /// </summary>
         public static bool TryParse(string s, out Color color)
         {
             color = default;
-            if (s == null || !s.StartsWith("#") || (s.Length != 7 && s.Length != 9)
+            if (s == null || !s.StartsWith("#") || s.Length != 9
                 || !uint.TryParse(s.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint v))
             {
                 return false;
-            }
-            if (s.Length == 7)
-            {
-                v = (v << 8) | 0xFF;
             }
             color = new Color((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             return true;
