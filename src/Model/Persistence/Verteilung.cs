@@ -61,7 +61,7 @@ namespace RALRAREX.Application.Model.Persistence
             string fileName = Path.Combine(folder, DatenDatei);
             using (var reader = new BinaryReader(File.OpenRead(fileName)))
             {
-                // the width is DatenWidth, which the project file holds
+                // The width is DatenWidth, which the project file holds.
                 reader.ReadInt32();
                 var daten = new float[reader.ReadInt32()];
                 for (int i = 0; i < daten.Length; i++)
