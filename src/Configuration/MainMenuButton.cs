@@ -2,9 +2,9 @@ namespace RALRAREX.Application.Configuration
 {
     public class MainMenuButton
     {
-        public string Name { get; }
-        public string Tooltip { get; }
-        public string ActiveImage { get; }
-        public string InactiveImage { get; }
+        public string Name { get; set; }
+        public string Tooltip { get; set; }
+        public string ActiveImage { get; set; }
+        public string InactiveImage { get; set; }
     }
 }

@@ -73,8 +73,8 @@ namespace RALRAREX.Application.UI
 		/// </summary>
 		public string WindowName
 		{
-			// This returns the wrapped window's Name, not this window's Title. CaptureLayout,
-			// however, stores Title as the layout's window name.
+			// This returns the wrapped window's Name, not this window's Title. CaptureLayout
+			// stores it as the layout's window name.
 			get { return this.mProjectWindow.Name; }
 		}
 
@@ -86,8 +86,8 @@ namespace RALRAREX.Application.UI
 
 		public WindowLayoutState CaptureLayout()
 		{
-			// The captured layout is keyed by Title.
-			var result = new WindowLayoutState { WindowName = Title };
+			// The captured layout is keyed by the window name.
+			var result = new WindowLayoutState { WindowName = WindowName };
 
 			// If capturing fails, the previously applied layout is returned unchanged so that the
 			// saved state is not lost. With no earlier layout, the incomplete result is used.
@@ -111,8 +111,8 @@ namespace RALRAREX.Application.UI
 
 			layout?.ApplyWindowLayout(this);
 
-			// Custom data is only deserialized when both the data and a target type exist. Here
-			// GetCustomLayoutType always returns null, so this branch never runs.
+			// Custom data is only deserialized when both the data and a target type exist; the
+			// wrapped window declares the type.
 			if (layout?.Custom != null && GetCustomLayoutType() != null)
 				ApplyCustomLayout(((JToken)layout.Custom).ToObject(GetCustomLayoutType()));
 		}
@@ -194,17 +194,17 @@ namespace RALRAREX.Application.UI
 		/// Wird aufgrufen, sobald eines der Dockable-Fenster geschlossen wird.
 		/// Implementierende Klassen können nun Einstellungen speichern, da das Fenster ja quasi noch offen ist.
 		/// </summary>
-		public void OnHiding() { }
+		public void OnHiding() { (mProjectWindow as WindowBase)?.OnHiding(); }
 
 		/// <summary>
 		/// Wird aufgerufen, sobald Programm-Einstellungen geändert wurden.
 		/// Implementierte Klassen können nun die Darstellung von DosisleistungsProjekt-Objekten ändern.
 		/// </summary>
-		public void ProgramSettingsChanged() { }
+		public void ProgramSettingsChanged() { (mProjectWindow as WindowBase)?.ProgramSettingsChanged(); }
 
-		public Type GetCustomLayoutType() => null;
-		public void ApplyCustomLayout(object customLayout) { }
-		public object CaptureCustomLayout() => null;
+		public Type GetCustomLayoutType() => (mProjectWindow as WindowBase)?.GetCustomLayoutType();
+		public void ApplyCustomLayout(object customLayout) { (mProjectWindow as WindowBase)?.ApplyCustomLayout(customLayout); }
+		public object CaptureCustomLayout() => (mProjectWindow as WindowBase)?.CaptureCustomLayout();
 
 		public void ProjectItemSelectionChanged(object[] newSelection)
 		{

@@ -66,7 +66,7 @@ namespace RALRAREX.Application.UI
         private WindowLayoutState layout;
         public WindowLayoutState CaptureLayout()
         {
-            var result = new WindowLayoutState { WindowName = Title };
+            var result = new WindowLayoutState { WindowName = WindowName };
 
             if (!result.CaptureWindowLayout(this))
             {

@@ -39,7 +39,7 @@ namespace RALRAREX.Application.Utils
         static extern int GetWindowTextLength(IntPtr hWnd);
 
         [System.Runtime.InteropServices.DllImport("User32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true)]
-        static extern long GetWindowText(IntPtr hwnd, System.Text.StringBuilder lpString, long cch);
+        static extern int GetWindowText(IntPtr hwnd, System.Text.StringBuilder lpString, int cch);
 
         #endregion
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using RALRAREX.Application.Configuration;
 using RALRAREX.Application.Model.Primitives;
@@ -48,6 +49,24 @@ namespace RALRAREX.Tests
             var gelesen = new ProgramSettings(user, application);
 
             Assert.Equal(Farben(settings), Farben(gelesen));
+        }
+
+        [Fact]
+        public void MainMenuEntriesAreReadFromTheApplicationSettings()
+        {
+            var datei = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(datei, "{ \"MainMenu\": { \"Quellen\": { \"Name\": \"Quellenliste\", \"Tooltip\": \"Alle Quellen\", \"ActiveImage\": \"an.png\", \"InactiveImage\": \"aus.png\" } } }");
+            try
+            {
+                var config = new ConfigurationFile<RALRAREX.Application.Configuration.Application>("Anwendung", datei, loadFromFile: true);
+
+                var button = config.Content.MainMenu["Quellen"];
+                Assert.Equal(new[] { "Quellenliste", "Alle Quellen", "an.png", "aus.png" }, new[] { button.Name, button.Tooltip, button.ActiveImage, button.InactiveImage });
+            }
+            finally
+            {
+                File.Delete(datei);
+            }
         }
     }
 }

@@ -15,8 +15,7 @@ internal class DosisleistungToColorConverter: IValueConverter
 
     public DosisleistungToColorConverter()
     {
-        // Without settings the table stays empty, and Convert then fails on a double because
-        // COLORS[-1] is read.
+        // Without settings the table stays empty, and Convert then gives no brush.
         if (App.SETTINGS == null)
         {
             COLORS = new System.Collections.Generic.KeyValuePair<double, SolidColorBrush>[0];
@@ -38,7 +37,7 @@ internal class DosisleistungToColorConverter: IValueConverter
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if (value is double)
+        if (value is double && COLORS.Length > 0)
         {
             var dosisleistung = (double)value;
 
@@ -55,7 +54,7 @@ internal class DosisleistungToColorConverter: IValueConverter
             return COLORS[maxIndex].Value;
         }
 
-        // Null wenn value nicht double (oder null) ist
+        // Null wenn value nicht double (oder null) ist oder keine Farben eingestellt sind
         return null;
     }
 

@@ -49,31 +49,39 @@ namespace RALRAREX.Application.UI.Selection
         }
 
         /// <summary>
-        /// When the queue is empty, the action runs directly. Changes requested while the queue is
-        /// being drained are queued and run after the current one.
+        /// When the queue is empty, the action runs directly, kept in the queue while it runs.
+        /// Changes requested meanwhile are queued and run after the current one.
         /// </summary>
         private void Process(Action action)
         {
             if (mQueuedSelectionChanges.Count == 0)
             {
-                action.Invoke();
-
-                while (mQueuedSelectionChanges.Count > 0)
+                try
                 {
-                    if (mRecursions >= MAX_RECURSION)
-                        throw new Exception("Internal error: recursion detected while processing selection changes.");
-                    mRecursions += 1;
-
-                    // Peek before Dequeue keeps the running action in the queue. A nested Process
-                    // call sees a non-empty queue and queues its change instead of running inside
-                    // this one.
-                    mQueuedSelectionChanges.Peek().Invoke();
+                    mQueuedSelectionChanges.Enqueue(action);
+                    action.Invoke();
                     mQueuedSelectionChanges.Dequeue();
-                }
 
-                // Reset only after the queue has drained. If the exception above is thrown, the
-                // counter and queue keep their state.
-                mRecursions = 0;
+                    while (mQueuedSelectionChanges.Count > 0)
+                    {
+                        if (mRecursions >= MAX_RECURSION)
+                            throw new Exception("Internal error: recursion detected while processing selection changes.");
+                        mRecursions += 1;
+
+                        // Peek before Dequeue keeps the running action in the queue. A nested Process
+                        // call sees a non-empty queue and queues its change instead of running inside
+                        // this one.
+                        mQueuedSelectionChanges.Peek().Invoke();
+                        mQueuedSelectionChanges.Dequeue();
+                    }
+                }
+                finally
+                {
+                    // Also after a throw, from a change or the guard above: a change left in the
+                    // queue would make every later one only queue itself.
+                    mQueuedSelectionChanges.Clear();
+                    mRecursions = 0;
+                }
 
                 if (mChanges)
                 {

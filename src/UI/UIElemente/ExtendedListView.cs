@@ -179,7 +179,7 @@ namespace RALRAREX.Application.UI.UIElemente
 
             e.Effects = DragDropEffects.Move;
 
-            Reorder(this, e.Data.GetData(mUniqueListIdentifier), sourceItem);
+            Reorder?.Invoke(this, e.Data.GetData(mUniqueListIdentifier), sourceItem);
         }
 
         private void ExtendedListView_DragEnter(object sender, DragEventArgs e)
@@ -217,6 +217,8 @@ namespace RALRAREX.Application.UI.UIElemente
                 {
                     this.SelectedItems.Add(obj);
                 }
+                // Handled, so the row's own Ctrl-click does not toggle it back.
+                e.Handled = true;
             }
             else
             {

@@ -303,7 +303,10 @@ namespace RALRAREX.Application.UI.ViewModel
         /// </summary>
         public void Invalidate()
         {
-            mCache.Clear();
+            lock (mCache)
+            {
+                mCache.Clear();
+            }
             mPunktBerechnungen = new Project.PunktBerechnungen(mProject);
         }
 

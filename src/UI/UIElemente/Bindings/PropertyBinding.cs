@@ -75,10 +75,10 @@ namespace RALRAREX.Application.UI.UIElemente.Bindings {
         }
 
         private void HandleNotifyPropertyChanged(object sender, PropertyChangedEventArgs e) {
-            // Only changes of the bound property are taken, and they overwrite any uncommitted
-            // edit in CurrentValue.
+            // Only changes of the bound property are taken. They become the new baseline and
+            // overwrite any uncommitted edit in CurrentValue.
             if (e.PropertyName == mPropertyName) {
-                CurrentValue = GetBoundValue();
+                OriginalValue = CurrentValue = GetBoundValue();
                 mDisplayValue();
             }
         }
