@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.ComponentModel;
+using RALRAREX.Application.UI.Positionen;
 using RALRAREX.Application.UI.UIElemente.Bindings;
 using Xunit;
+using static RALRAREX.Tests.Modell;
 
 namespace RALRAREX.Tests
 {
@@ -31,6 +34,21 @@ namespace RALRAREX.Tests
             binding.Commit();
 
             Assert.Equal("alt", wert.Text);
+        }
+
+        [Fact]
+        public void ARenumberedPositionLabelTellsTheListsShowingIt()
+        {
+            var ort = new Ort { Name = "Tür" };
+            var eintrag = new SelectablePositionViewModel(ort, 2);
+            var gemeldet = new List<string>();
+            eintrag.PropertyChanged += (sender, e) => gemeldet.Add(e.PropertyName);
+
+            ort.Name = "Tor";
+            eintrag.Update(1);
+
+            Assert.Equal("1: Tor", eintrag.Name);
+            Assert.Equal(new[] { nameof(SelectablePositionViewModel.Name) }, gemeldet);
         }
     }
 }

@@ -155,6 +155,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
             var aufpunkt = App.CURRENT_PROJECT?.SelectionManager.GetSingleSelectedItem<IAufpunkt>();
             if (aufpunkt == null)
             {
+                this.mCurrent = null;
                 this.mList.Clear(true);
                 this.DataContext = null;
                 this.ctrlPositionenListe.ItemsSource = null;
@@ -209,6 +210,8 @@ namespace RALRAREX.Application.UI.Aufpunkte
             var aufpunktPosition = App.CURRENT_PROJECT.SelectionManager.GetSingleSelectedItem<IAufpunktPosition>();
             if (aufpunktPosition == null)
             {
+                // Forgotten with the list, so selecting the same position again rebuilds it.
+                this.mCurrentPosition = null;
                 this.ctrlQuellenListe.ItemsSource = null;
             } else
             {
@@ -225,9 +228,10 @@ namespace RALRAREX.Application.UI.Aufpunkte
 
         private void ContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            // Delete is hidden when nothing is selected or when only one position is left, so a
+            // Delete is hidden when nothing is selected or when every position is selected, so a
             // point always keeps at least one position through this menu.
-            if (this.ctrlPositionenListe.SelectedItems.Count == 0 || this.ctrlPositionenListe.Items.Count ==1)
+            if (this.ctrlPositionenListe.SelectedItems.Count == 0 || this.ctrlPositionenListe.Items.Count ==1
+                || this.ctrlPositionenListe.SelectedItems.Count == this.ctrlPositionenListe.Items.Count)
             {
                 this.ctrlContextMenuDelete.Visibility = Visibility.Hidden;
             } else

@@ -226,9 +226,10 @@ namespace RALRAREX.Application.UI.Aufpunkte
 
     private void ContextMenu_ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
     {
-      // Delete is hidden with no selection or when the Aufpunkt has only one position, so the last
-      // position can't be removed from here.
-      if (this.ctrlPositionenListe.SelectedItems.Count == 0 || this.ctrlPositionenListe.Items.Count == 1)
+      // Delete is hidden with no selection, when the Aufpunkt has only one position or when all are
+      // selected, so the last position can't be removed from here.
+      if (this.ctrlPositionenListe.SelectedItems.Count == 0 || this.ctrlPositionenListe.Items.Count == 1
+        || this.ctrlPositionenListe.SelectedItems.Count == this.ctrlPositionenListe.Items.Count)
       {
         this.ctrlContextMenuDelete.Visibility = System.Windows.Visibility.Collapsed;
         return;

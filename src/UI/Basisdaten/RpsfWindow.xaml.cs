@@ -255,14 +255,21 @@ namespace RALRAREX.Application.UI.Basisdaten
             }
 
             /// <summary>
-            /// A zero or negative test thickness gives RPSF 1 and FN 1. This uses the material's
-            /// own tables, not those of a reference material.
+            /// A zero or negative test thickness gives RPSF 1 and FN 1, a nuklid without a table no
+            /// value (NaN). This uses the material's own tables, not those of a reference material.
             /// </summary>
             private void UpdateRPSF()
             {
                 if (TestDicke > 0)
                 {
-                    RPSF = mMaterial.RPSFs.GetNuklidRPSFs(mNuklid.Name).GetRPSF(TestDicke);
+                    try
+                    {
+                        RPSF = mMaterial.RPSFs.GetNuklidRPSFs(mNuklid.Name).GetRPSF(TestDicke);
+                    }
+                    catch (KeyNotFoundException)
+                    {
+                        RPSF = double.NaN;
+                    }
                 }
                 else
                 {

@@ -160,13 +160,13 @@ namespace RALRAREX.Application.UI.Quellen
 
         /// <summary>
         /// A change to the current source rebuilds everything, because its positions may have been
-        /// replaced. The view model is created without an index here.
+        /// replaced. The view model keeps the shown number.
         /// </summary>
         public override void ProjectModified(IModificationSequence modifications)
         {
             if (modifications.GetType<QuelleChanged>().Any(c => c.Target == mCurrent))
             {
-                DataContext = new QuelleViewModel(mCurrent, mEditable);
+                DataContext = new QuelleViewModel(mCurrent, mEditable, ((QuelleViewModel)DataContext).LfdNr);
                 mList.Reset(mCurrent.Positionen);
                 return;
             }
@@ -179,9 +179,10 @@ namespace RALRAREX.Application.UI.Quellen
 
         private void ContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            // Delete is hidden with no selection and also when the list holds a single position,
-            // so the last position of a source cannot be removed from this menu.
-            if (ctrlPositionenListe.SelectedItems.Count == 0 || ctrlPositionenListe.Items.Count == 1)
+            // Delete is hidden with no selection, when the list holds a single position and when
+            // all are selected, so the last position of a source cannot be removed from this menu.
+            if (ctrlPositionenListe.SelectedItems.Count == 0 || ctrlPositionenListe.Items.Count == 1
+                || ctrlPositionenListe.SelectedItems.Count == ctrlPositionenListe.Items.Count)
                 ctrlContextMenuDelete.Visibility = Visibility.Hidden;
             else
             {
