@@ -34,14 +34,14 @@ namespace RALRAREX.Application.Calculations
 		
 		private BauteilHit? GetBauteilHit(IBauteilBase bauteil, Vector start, Vector direction, double length) {
 			var quads = mPolygonProvider.GetBauteilQuads(bauteil);
+			BauteilHit? nearest = null;
 			foreach(var quad in quads) {
-				// Only the first quad in array order that reports a hit is returned, not
-				// necessarily the nearest one.
+				// The nearest face hit is where the line enters the part, whatever the quad order.
 				var hit = quad.LineIntersects(start, direction, length, out double fx);
-				if(hit != null)
-					return new BauteilHit(bauteil, hit.Value, fx);
+				if(hit != null && (nearest == null || fx < nearest.Value.Fx))
+					nearest = new BauteilHit(bauteil, hit.Value, fx);
 			}
-			return null;
+			return nearest;
 		}
 
 		public System.Collections.Generic.ICollection<BauteilHit> Intersect(Vector start, Vector end) {

@@ -16,7 +16,7 @@ namespace RALRAREX.Application.Calculations
 		}
 
 		/// <summary>
-		/// A new query is created on every call and is not destroyed here.
+		/// A new query is created on every call; the caller destroys it.
 		/// </summary>
 		private RaySceneQuery GetEmptySceneQuery() {
 			var query = mSceneManager.CreateRayQuery(new Ray());
@@ -71,7 +71,9 @@ namespace RALRAREX.Application.Calculations
 		}
 
 		public System.Collections.Generic.ICollection<BauteilHit> Intersect(Vector p1, Vector p2) {
-			var bauteile = GetBauteileBetween(GetEmptySceneQuery(), new Vector3((float)p1.X, (float)p1.Y, (float)p1.Z), new Vector3((float)p2.X, (float)p2.Y, (float)p2.Z));
+			var query = GetEmptySceneQuery();
+			var bauteile = GetBauteileBetween(query, new Vector3((float)p1.X, (float)p1.Y, (float)p1.Z), new Vector3((float)p2.X, (float)p2.Y, (float)p2.Z));
+			mSceneManager.DestroyQuery(query);
 			FilterBauteile(bauteile);
 			return bauteile;
 		}

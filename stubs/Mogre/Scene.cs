@@ -32,6 +32,13 @@ namespace Mogre
         public ManualObject CreateManualObject() => new ManualObject();
 
         public RaySceneQuery CreateRayQuery(Ray ray) => new RaySceneQuery { Ray = ray };
+
+        /// <summary>
+        /// The stand-in's queries hold nothing to release.
+        /// </summary>
+        public void DestroyQuery(RaySceneQuery query)
+        {
+        }
     }
 
     public class Node

@@ -40,6 +40,18 @@ namespace RALRAREX.Tests
         }
 
         [Fact]
+        public void LineIntersectorReportsWhereTheLineEntersAPart()
+        {
+            var decke = new Wand { Name = "Decke", Position = new Vector(-5, -5, 2), Ausdehnung = new Vector(10, 10, 0.3) };
+            var intersector = new BauteilLineIntersector(new BauteilFinder(new IBauteil[] { decke }), new BauteilPolygonProvider());
+
+            var hit = Assert.Single(intersector.Intersect(new Vector(0, 0, 5), new Vector(0, 0, 0)));
+
+            Assert.Equal(2.3, hit.Hit.Z, 9);
+            Assert.Equal(2.7, hit.Fx, 9);
+        }
+
+        [Fact]
         public void DailyDoseRateOfASourcePositionFollowsItsFormula()
         {
             // 2 GBq F-18, 60 min offset, 30 min stay, 4 times a day, over an 8 h day

@@ -63,9 +63,9 @@ namespace RALRAREX.Application.Calculations.Verteilung
             Vector twoD2 = mProject(plane.Min);
 
             // Pixel spacing uses count minus one, so the minimum maps to pixel 0 and the maximum
-            // to the last pixel; a size of 1 divides by zero.
-            mStepsX = (twoD1.X - twoD2.X) / (width - 1);
-            mStepsY = (twoD1.Y - twoD2.Y) / (height - 1);
+            // to the last pixel; a size of 1 spans the whole extent with its one pixel.
+            mStepsX = (twoD1.X - twoD2.X) / Math.Max(width - 1, 1);
+            mStepsY = (twoD1.Y - twoD2.Y) / Math.Max(height - 1, 1);
         }
 
         private static Vector XYPlaneToImage(Vector v)

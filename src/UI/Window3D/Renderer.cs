@@ -110,13 +110,21 @@ namespace RALRAREX.Application.UI.Window3D
 
             RaySceneQueryResult queryResult = rayQuery.Execute();
 
-            if (queryResult.Count == 0)
+            // The results belong to the query, so they are copied before it is destroyed.
+            try
             {
-                return Enumerable.Empty<object>();
+                if (queryResult.Count == 0)
+                {
+                    return Enumerable.Empty<object>();
+                }
+                else
+                {
+                    return queryResult.Select(e => e.movable.UserObject).ToList();
+                }
             }
-            else
+            finally
             {
-                return queryResult.Select(e => e.movable.UserObject);
+                mSceneManager.DestroyQuery(rayQuery);
             }
         }
 
@@ -148,6 +156,7 @@ namespace RALRAREX.Application.UI.Window3D
         {
             WorldBoundingBox.Min = min;
             WorldBoundingBox.Max = max;
+            OnWorldBoundingBoxChanged();
         }
 
         #region Kamerasteuerung
@@ -853,7 +862,8 @@ namespace RALRAREX.Application.UI.Window3D
             // the viewport size, rounding to whole pixels.
             var Q = mCamera.ProjectionMatrix * mCamera.GetViewMatrix(false) * P;
             double X = Q.x / 2 + 0.5f;
-            double Y = (Q.y / 2 + 0.5f);
+            // Screen rows grow downward, normalized y upward.
+            double Y = (0.5f - Q.y / 2);
             // den Vektor auf den Bildschirm mappen
             return new System.Windows.Point((int)((double)mViewport.ActualWidth * X + .5), (int)((double)mViewport.ActualHeight * Y + .5));
         }

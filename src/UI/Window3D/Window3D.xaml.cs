@@ -323,8 +323,8 @@ namespace RALRAREX.Application.UI.Window3D
             if (Project.CurrentSichtbereich != null)
             {
                 var viewModel = new SichtbereichViewModel(Project.CurrentSichtbereich, mSichtbereicheEditable);
-                var b = new SichtbereichWindow { DataContext = new SichtbereichViewModel(Project.CurrentSichtbereich, mSichtbereicheEditable) }.ShowDialog();
-                if (!(b.HasValue && b.Value)) { viewModel.Commit(); }
+                var b = new SichtbereichWindow { DataContext = viewModel }.ShowDialog();
+                if (b.HasValue && b.Value) { viewModel.Commit(); }
             }
         }
 

@@ -302,9 +302,10 @@ namespace RALRAREX.Application.UI.Window3D
 			node.AttachObject(obj);
 			var dir = (to - from).Normalize();
 			var up = new Vector(0, 0, 1);
-			// If the link is parallel to +Z, the cross product is zero and the rotation axis is
-			// undefined.
+			// If the link is parallel to Z, the cross product is zero; it then turns about X, by
+			// 0 up or by pi down.
 			var axis = up.CrossProduct(dir);
+			axis = axis.GetLength() > 0 ? axis.Normalize() : new Vector(1, 0, 0);
 			// Acos of the dot product of two unit vectors gives the angle between them. A link
 			// pointing straight down gives pi.
 			var angle = System.Math.Acos(dir.DotProduct(up));
@@ -389,6 +390,7 @@ namespace RALRAREX.Application.UI.Window3D
 			if (mCurrentProject != null) {
 				foreach (var entry in mRenderedBauteile) {
 					entry.Value.RenderObject.Remove();
+					entry.Value.Wireframe?.Remove();
 				}
 				mRenderedBauteile.Clear();
 
@@ -566,8 +568,12 @@ namespace RALRAREX.Application.UI.Window3D
 
 		private void SetBauteilVisibility(IBauteilBase bauteil, RenderedBauteilBase ro, ISichtbereich sb)
 		{
-			// Sub-parts are skipped here. They follow their parent through the overload below.
+			// Sub-parts follow their parent through the overload below; one added alone takes the
+			// parent's current visibility here.
 			if (bauteil is IUnterbauteil) {
+				if (mRenderedBauteile.TryGetValue(((IUnterbauteil)bauteil).Parent, out var parent)) {
+					ro.RenderObject.Visible = parent.RenderObject.Visible;
+				}
 				return;
 			}
 			if (sb == null) {
