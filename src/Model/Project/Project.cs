@@ -1459,11 +1459,11 @@ namespace RALRAREX.Application.Model.Project{
                         }
 
                         //an dieser Stelle gehen wir von genau einer durchquerten Abschirmung aus, wir vernachlässigen den Boden
-                        double mugescleand = qpos.GetKennDLx();
+                        double kennDLx = qpos.GetKennDLx();
 
                         double quadrLen = (target - ToVector(qpos.Position)).GetSquaredLength();
                         lock(candidates){
-                            candidates.Add(new DlMaxCandidate{DLx = mugescleand / f / quadrLen, QuelleIndex = quelleIndex, QuellePos = qpos});
+                            candidates.Add(new DlMaxCandidate{DLx = kennDLx / f / quadrLen, QuelleIndex = quelleIndex, QuellePos = qpos});
                         }
                     }
                 });
