@@ -874,11 +874,10 @@ namespace RALRAREX.Application.Model.Project{
             /// null dictionary is the empty state.
             /// </summary>
             public void SetQuellePositionAktiv(IAufpunktPosition aufpunktPosition, IQuellePosition position, bool? aktiv){
-                bool? loeschen = aktiv;
                 bool? bestehend = aufpunktPosition.AktiveQuellePositionen?.TryGetValue(position);
                 // Setting the value that is already stored, or removing a mark that does not
                 // exist, returns without recording a change.
-                if(loeschen == bestehend){
+                if(aktiv == bestehend){
                     return;
                 }
 
