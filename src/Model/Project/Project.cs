@@ -1232,7 +1232,6 @@ namespace RALRAREX.Application.Model.Project{
                         mProject.VerteilungsBerechnungScheduler.CheckForPendingCalculations();
                     }
                 }
-                sequence = mProject.mModificationCollector.GetSequence();
                 mProject.mModificationCollector.Finish();
             }
         }
