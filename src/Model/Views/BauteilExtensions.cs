@@ -64,11 +64,11 @@ namespace RALRAREX.Application.Model.Views
         /// </summary>
         private static bool DimOverlap(double pos, double ausdehnung, double min, double max)
         {
-            var posEnd = pos + ausdehnung / 2;
+            var posCenter = pos + ausdehnung / 2;
             var halfCenter = (min + max) / 2;
             var intervalLengthHalf = Math.Abs(ausdehnung) / 2;
             var otherLengthHalf = Math.Abs(min - max) / 2;
-            var result = (Math.Abs(posEnd - halfCenter) <= (intervalLengthHalf + otherLengthHalf));
+            var result = (Math.Abs(posCenter - halfCenter) <= (intervalLengthHalf + otherLengthHalf));
             return result;
         }
     }
