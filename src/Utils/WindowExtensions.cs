@@ -67,11 +67,10 @@ namespace RALRAREX.Application.Utils
         {
             try
             {
-                System.Text.StringBuilder title = null;
                 int length = GetWindowTextLength(hwnd);
                 // The capacity leaves room beyond the reported length, which can change between
                 // the two calls, and for the terminating null.
-                title = new System.Text.StringBuilder("", length + 5);
+                var title = new System.Text.StringBuilder("", length + 5);
                 GetWindowText(hwnd, title, length + 2);
                 return title.ToString();
             }
