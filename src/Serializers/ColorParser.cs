@@ -42,7 +42,7 @@ namespace RALRAREX.Application.Serializers
 
             // Alpha defaults to 1, so the components are meant to be on a 0 to 1 scale; values are
             // not clamped.
-            float a = 1.0f; // Initialize with the default alpha value
+            float a = 1.0f;
             if (valuesDouble.Length > 3)
             {
                 a = (float)valuesDouble[3];
