@@ -1,6 +1,5 @@
 using RALRAREX.Application.Configuration;
 using RALRAREX.Application.Model.Project;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Windows.Controls;
 
@@ -39,7 +38,7 @@ namespace RALRAREX.Application.UI
             this.layout = newLayout;
             if (this.layout?.Custom != null && this.GetCustomLayoutType() != null)
             {
-                this.ApplyCustomLayout(((JToken)this.layout.Custom).ToObject(this.GetCustomLayoutType()));
+                this.ApplyCustomLayout(this.layout.Custom.ToObject(this.GetCustomLayoutType()));
             }
         }
 

@@ -114,7 +114,7 @@ namespace RALRAREX.Application.UI
 			// Custom data is only deserialized when both the data and a target type exist; the
 			// wrapped window declares the type.
 			if (layout?.Custom != null && GetCustomLayoutType() != null)
-				ApplyCustomLayout(((JToken)layout.Custom).ToObject(GetCustomLayoutType()));
+				ApplyCustomLayout(layout.Custom.ToObject(GetCustomLayoutType()));
 		}
 
 		#endregion Eigenschaften

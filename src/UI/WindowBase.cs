@@ -94,7 +94,7 @@ namespace RALRAREX.Application.UI
             // Custom data is only restored when the subclass declares a type for it in
             // GetCustomLayoutType.
             if (layout?.Custom != null && GetCustomLayoutType() != null)
-                ApplyCustomLayout(((JToken)layout.Custom).ToObject(GetCustomLayoutType()));
+                ApplyCustomLayout(layout.Custom.ToObject(GetCustomLayoutType()));
         }
 
         #endregion Eigenschaften

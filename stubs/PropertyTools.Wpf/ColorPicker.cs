@@ -32,7 +32,7 @@ namespace PropertyTools.Wpf
         private static void SelectedColorProperty_PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var color = (Color?)e.NewValue;
-            ((ColorPicker)d).mButton.Background = color.HasValue ? new SolidColorBrush(color.Value) : (Brush)Brushes.Transparent;
+            ((ColorPicker)d).mButton.Background = color.HasValue ? new SolidColorBrush(color.Value) : Brushes.Transparent;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
