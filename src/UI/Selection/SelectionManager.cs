@@ -157,10 +157,10 @@ namespace RALRAREX.Application.UI.Selection
             {
                 // Compares by reference, so an equal but distinct object counts as a different
                 // item.
-                var itemToBeRemovedIndex = FindIndex(items, list[i]);
-                if (itemToBeRemovedIndex >= 0)
+                var keptItemIndex = FindIndex(items, list[i]);
+                if (keptItemIndex >= 0)
                 {
-                    itemSelected[itemToBeRemovedIndex] = true;
+                    itemSelected[keptItemIndex] = true;
                 }
                 else
                 {

@@ -175,11 +175,11 @@ namespace RALRAREX.Application.UI.UIElemente
             }
 
             // The data item behind the row under the pointer becomes the reorder target.
-            var sourceItem = this.ItemContainerGenerator.ItemFromContainer(targetItem);
+            var targetDataItem = this.ItemContainerGenerator.ItemFromContainer(targetItem);
 
             e.Effects = DragDropEffects.Move;
 
-            Reorder?.Invoke(this, e.Data.GetData(mUniqueListIdentifier), sourceItem);
+            Reorder?.Invoke(this, e.Data.GetData(mUniqueListIdentifier), targetDataItem);
         }
 
         private void ExtendedListView_DragEnter(object sender, DragEventArgs e)
