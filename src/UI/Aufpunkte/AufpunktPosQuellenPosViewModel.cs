@@ -29,9 +29,9 @@ namespace RALRAREX.Application.UI.Aufpunkte
             // Create VM for aufpunktPosition
             Position = new PositionViewModel(aufpunktPosition, ReadonlyEditable.INSTANCE);
             // Wrap modelQuellePosition in VM.
-            IViewModelList<SelectablePositionViewModel> aviableQuellenPositionListe = App.WINDOW_MANAGER.Get<PositionenListeWindow>();
+            IViewModelList<SelectablePositionViewModel> availablePositionListe = App.WINDOW_MANAGER.Get<PositionenListeWindow>();
             // Builds the read-only wrappers that feed the header and the source's nuclide.
-            QuellePosition = new QuellePositionViewModel(quellePosition, aviableQuellenPositionListe.List, editable: ReadonlyEditable.INSTANCE);
+            QuellePosition = new QuellePositionViewModel(quellePosition, availablePositionListe.List, editable: ReadonlyEditable.INSTANCE);
 
             Schirmungen = new List<SchirmungEntry>();
 
@@ -91,7 +91,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
             // TryGetDicke maps it to the equivalent thickness of the current material, and that
             // thickness is added on before the layer is evaluated.
             double startdicke = 1;
-            double FNadaptivGes = 1;
+            double fnGesamt = 1;
             foreach (var schirm in Schirmungen)
             {
                 var crpsf = schirm.MaterialRef.RPSFs.GetNuklidRPSFs(quellePosition.Quelle.Nuklid.Name, schirm.Dichte);
@@ -128,11 +128,11 @@ namespace RALRAREX.Application.UI.Aufpunkte
                 // The plain FN uses each layer on its own, with no starting thickness. Its product
                 // gives FNgesamt.
                 schirm.FN = 1 / rpsf;
-                FNadaptivGes *= schirm.FN;
-                schirm.FN_kumulativ = FNadaptivGes;
+                fnGesamt *= schirm.FN;
+                schirm.FN_kumulativ = fnGesamt;
             }
 
-            FNgesamt = FNadaptivGes;
+            FNgesamt = fnGesamt;
             FNgesamtAdaptiv = 1 / startdicke;
         }
 

@@ -186,12 +186,12 @@ namespace RALRAREX.Application.UI.Basisdaten
 
                 if (HasDichteKorrektur)
                 {
-                    var rpsf = App.MATERIAL_MANAGER.GetMaterial(mMaterial.RefMaterialName);
-                    DichteKorrekturBasisMaterial = rpsf.Name;
-                    DichteKorrekturBasisMaterialDichte = rpsf.Dichte.ToString("0.0#") + " g/cm³";
-                    DichteKorrekturFaktor = (mMaterial.Dichte / rpsf.Dichte).ToString("0.###");
+                    var refMaterial = App.MATERIAL_MANAGER.GetMaterial(mMaterial.RefMaterialName);
+                    DichteKorrekturBasisMaterial = refMaterial.Name;
+                    DichteKorrekturBasisMaterialDichte = refMaterial.Dichte.ToString("0.0#") + " g/cm³";
+                    DichteKorrekturFaktor = (mMaterial.Dichte / refMaterial.Dichte).ToString("0.###");
 
-                    rpsfResolver = rpsf.RPSFs;
+                    rpsfResolver = refMaterial.RPSFs;
                 }
                 else
                 {
