@@ -38,8 +38,6 @@ namespace RALRAREX.Application.UI.Aufpunkte
             Vector p_q = ToVector(quellePosition.Position);
             Vector p_i = ToVector(aufpunktPosition);
 
-            var abstand = (p_q - p_i).GetLength();
-
             // With no intersector only the Abschirmung entries of the position, the quelle
             // position and the quelle are listed.
             if (intersector != null)
@@ -82,7 +80,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
             AddAbschirmung(0, 0, $"Abschirmung Quelle '{QuellePosition.ModelObject.Quelle.Name}'", QuellePosition.ModelObject.Quelle.Abschirmung, QuellePosition.Nuklid);
 
             // The aufpunkt position has an abschirmung on position level.
-            AddAbschirmung(abstand, 0, $"Abschirmung Position '{Position.Name}'", Position.ModelObject.Abschirmung, QuellePosition.Nuklid);
+            AddAbschirmung(Abstand, 0, $"Abschirmung Position '{Position.Name}'", Position.ModelObject.Abschirmung, QuellePosition.Nuklid);
 
             // Sort all Schirmung entries based on the distance
             Schirmungen.Sort();

@@ -54,8 +54,7 @@ namespace RALRAREX.Application.UI.Aufpunkte
             var columns = ((System.Windows.Controls.GridView)ctrlSchirmungListe.View).Columns;
             originalColumns.AddRange(columns);
             // Sets up the FN mode from the toggle's state right after InitializeComponent.
-            bool toggleFn = toggleFnMode.IsChecked==true;
-            SetFnMode(toggleFn);
+            SetFnMode(toggleFnMode.IsChecked==true);
         }
 
         private void SetFnMode(bool kumulativ)

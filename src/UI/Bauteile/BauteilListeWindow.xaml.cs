@@ -26,10 +26,9 @@ public partial class BauteilListeWindow : WindowBase
 
         // Editing needs both the toggle button and the licence right EditBauteile.
         var editable = new Editable(this.ctrlButtonEditMode, (r => r.EditBauteile));
-        var dataContext = editable as IEditable;
 
         this.mEditable = editable;
-        this.DataContext = dataContext;
+        this.DataContext = editable;
 
         // The "no nuclide" entry comes first, then every nuclide.
         this.ctrlComboTestNuklid.ItemsSource = new[] { NuklidManager.NULL }.Concat(App.NUKLID_MANAGER.Nuklide).ToArray();

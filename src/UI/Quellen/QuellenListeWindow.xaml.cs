@@ -34,9 +34,8 @@ namespace RALRAREX.Application.UI.Quellen
             // The same Editable serves as the window's DataContext, so toolbar bindings see the
             // edit mode, and is shared with every row view model.
             var editable = new Editable(ctrlButtonEditMode, rights => rights.EditQuellen);
-            IEditable editableInterface = editable;
             mEditable = editable;
-            DataContext = editableInterface;
+            DataContext = editable;
 
             mListManager = new ViewModelListManager<IQuelle, QuelleViewModel>(quelle => new QuelleViewModel(quelle, mEditable), ctrlListe);
 
