@@ -40,13 +40,13 @@ namespace RALRAREX.Application.UI.Window3D
 		private IRenderObject mCurrentSichtbereichBox;
 		private bool mNachweisWindowHooked;
 
-		private readonly Dictionary<IBauteilBase, Window3DController.RenderedBauteilBase> mRenderedBauteile = new Dictionary<IBauteilBase, RenderedBauteilBase>();
+		private readonly Dictionary<IBauteilBase, RenderedBauteilBase> mRenderedBauteile = new Dictionary<IBauteilBase, RenderedBauteilBase>();
 		private readonly Dictionary<IAufpunktPosition, IRenderObject> mRenderedAufpunktPositionen = new Dictionary<IAufpunktPosition, IRenderObject>();
 		private readonly Dictionary<IQuellePosition, IRenderObject> mRenderedQuellePositionen = new Dictionary<IQuellePosition, IRenderObject>();
-		private readonly Dictionary<IVerteilung, Window3DController.RenderedVerteilung> mRenderedVerteilungen = new Dictionary<IVerteilung, RenderedVerteilung>();
+		private readonly Dictionary<IVerteilung, RenderedVerteilung> mRenderedVerteilungen = new Dictionary<IVerteilung, RenderedVerteilung>();
 
 		private HashSet<Object> mCurrentSelection = new HashSet<Object>();
-		private readonly List<Window3DController.RenderedLink> mRenderedLinks = new List<RenderedLink>();
+		private readonly List<RenderedLink> mRenderedLinks = new List<RenderedLink>();
 
 		public double BauteilOpacity { get; set; } = 0.1;
 		public double VerteilungOpacity { get; set; } = 0.5;
@@ -114,7 +114,7 @@ namespace RALRAREX.Application.UI.Window3D
 			return material;
 		}
 
-		private Window3DController.RenderedBauteilBase AddBauteilRenderObject(IBauteilBase bauteil)
+		private RenderedBauteilBase AddBauteilRenderObject(IBauteilBase bauteil)
 		{
 			var material = CreateMaterial(App.SETTINGS.ColorBauteil, ambientFactor : 0.9f, diffuseFactor : 0.1f);
 
@@ -187,7 +187,7 @@ namespace RALRAREX.Application.UI.Window3D
 			}
 		}
 
-		private void UpdateBauteilRendering(IBauteilBase bauteil, Window3DController.RenderedBauteilBase renderedBauteil)
+		private void UpdateBauteilRendering(IBauteilBase bauteil, RenderedBauteilBase renderedBauteil)
 		{
 			GetColorSettings(bauteil, out var color, out var highlightColor, out var wireframeHighlighting);
 
@@ -586,7 +586,7 @@ namespace RALRAREX.Application.UI.Window3D
 			}
 		}
 
-		private void SetBauteilVisibility(IBauteilBase bauteil, Window3DController.RenderedBauteilBase ro, bool visible)
+		private void SetBauteilVisibility(IBauteilBase bauteil, RenderedBauteilBase ro, bool visible)
 		{
 			ro.RenderObject.Visible = visible;
 			if (bauteil is IBauteil) {
@@ -622,7 +622,7 @@ namespace RALRAREX.Application.UI.Window3D
 			// duplicate key.
 			TryRemoveVerteilungRenderObject(verteilung);
 
-			var renderedVerteilung = new Window3DController.RenderedVerteilung();
+			var renderedVerteilung = new RenderedVerteilung();
 			renderedVerteilung.Image = verteilung.Daten.ArrayToImage(verteilung.DatenWidth, new ColorMapper());
 			renderedVerteilung.Texture = renderedVerteilung.Image.ImageToTexture();
 
