@@ -70,7 +70,7 @@ namespace RALRAREX.Application.UI.Window3D
 							// The parent is selected first and then the sub-part, so both the part
 							// and sub-part selections point at the clicked object's hierarchy.
 							App.CURRENT_PROJECT.SelectionManager.SetSingleSelection(this, typeof(IBauteil), ((IUnterbauteil)bauteil).Parent);
-							App.CURRENT_PROJECT.SelectionManager.SetSingleSelection(this, typeof(IUnterbauteil), (IUnterbauteil)bauteil);
+							App.CURRENT_PROJECT.SelectionManager.SetSingleSelection(this, typeof(IUnterbauteil), bauteil);
 						}
 						else if (bauteil is IBauteil) {
 							App.CURRENT_PROJECT.SelectionManager.SetSingleSelection(this, typeof(IBauteil), bauteil);
