@@ -1,5 +1,4 @@
 using Mogre;
-using RALRAREX.Application.UI.Window3D;
 
 namespace RALRAREX.Application.UI.Window3D
 {
